@@ -1,0 +1,54 @@
+using System;
+
+namespace PRIRITRO.UODOTNET
+{
+	/// <summary>
+	/// Summary description for UniSequentialFileException.
+	/// </summary>
+	public class UniSequentialFileException : ApplicationException
+	{
+		private int m_ErrorCode;
+		public int ErrorCode
+		{
+			get
+				{
+					return m_ErrorCode;
+				}
+			set
+			{
+				m_ErrorCode = value;
+			}
+
+		}
+
+		public UniSequentialFileException() : base()
+		{
+			Source = UniRoot.NewLine + "UniSequentialFile Class";
+		}
+
+		public UniSequentialFileException(string message):base(message)
+		{
+			Source = UniRoot.NewLine + "UniSequentialFile Class";
+			System.Text.RegularExpressions.Regex regex;
+			regex = new System.Text.RegularExpressions.Regex(
+				"ErrorCode\\s*=\\s*(?:\"(?<1>[^\"]*)\"|(?<1>\\S+))]",
+										System.Text.RegularExpressions.RegexOptions.IgnoreCase |
+										System.Text.RegularExpressions.RegexOptions.Compiled );
+
+			string myErrCode = "-1";
+			for (System.Text.RegularExpressions.Match mtch = regex.Match(message);
+				mtch.Success; mtch=mtch.NextMatch())
+				{
+					myErrCode = mtch.Groups[1].Value;
+				}
+			m_ErrorCode = Convert.ToInt32(myErrCode);
+
+		}
+
+		public UniSequentialFileException (string message, Exception inner):
+			base(message, inner)
+		{
+			Source = UniRoot.NewLine + "UniSequentialFile Class";
+		}
+	}
+}

@@ -1,0 +1,58 @@
+using System;
+
+namespace PRIRITRO.UODOTNET
+{
+	/// <summary>
+	/// Class for UniRPCConnection exceptions.
+	/// </summary>
+	public class UniRPCConnectionException : ApplicationException
+	{
+		private int m_ErrorCode;
+
+		/// <summary>Property associated with ErrorCode.</summary>
+		[CLSCompliant(false)]
+		public int ErrorCode 
+		{
+			get { return m_ErrorCode;}
+			set { m_ErrorCode = value; }
+		}
+
+		/// <summary>
+		/// Creates a new UniRpcConnectionException instance.
+		/// </summary>
+		public UniRPCConnectionException()
+		{
+			this.Source = "UniRPCConnection Class";
+		}
+		/// <summary>
+		/// Creates a new UniRpcConnectionException instance.
+		/// </summary>
+		public UniRPCConnectionException(string message)
+			: base(message)
+		{
+			this.Source = "UniRPCConnection Class";
+
+			System.Text.RegularExpressions.Regex rx = new System.Text.RegularExpressions.Regex(@"ErrorCode\s*=\s*(?:""(?<1>[^""]*)""|(?<1>\S+))]", System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase    );
+			System.Text.RegularExpressions.Match m;
+			string anInt = "-1";
+	
+			for (m = rx.Match(message); m.Success; m = m.NextMatch()) 
+			{
+				anInt  = m.Groups[1].Value;			
+			}
+			m_ErrorCode = Convert.ToInt32(anInt);
+
+
+
+		}
+
+		/// <summary>
+		/// Creates a new UniRpcConnectionException instance.
+		/// </summary>
+		public UniRPCConnectionException(string message, Exception inner)
+			: base(message, inner)
+		{
+			this.Source = "UniRPCConnection Class";
+		}
+	} // class
+}
