@@ -14,6 +14,10 @@ namespace PRIRITRO.UODOTNET
 		/// </summary>
 		private UniErrorMessage(){}
 
+		internal const int UVE_NO_UNISESSION = 39120;
+		internal const int UVE_COMMAND_IN_EXEC_OR_PREPARED_STATE = 30114;
+		internal const int UVE_XMLSUBCALLERROR = 40010;
+
 		///<summary>
 		/// Used to get some more detailed information about a particular UODOTNET error code.
 		/// It doesn't write this message out anywhere, it simply returns the string.
@@ -258,6 +262,10 @@ namespace PRIRITRO.UODOTNET
 				case 40009:
 					anErrorMessage = anErrorPrefix + 
 						"Unable to convert the data in the field"; break;
+
+				case 40010:
+					anErrorMessage = anErrorPrefix + 
+						"The XML subroutine call on the server failed"; break;
 
 				case 80011:
 					anErrorMessage = anErrorPrefix + 

@@ -10,6 +10,12 @@ namespace PRIRITRO.UODOTNET
 		/// <summary>RPC Protocol Version</summary>
 		protected const int m_UNIRPC_VERSION = 2;
 
+		/// <summary>Request that starts, commits or rolls back a transaction</summary>
+		internal const int UNIQCMDTRANS = 111;
+
+		/// <summary>Return code of a completed request</summary>
+		internal const int UVS_COMPLETE = UniObjectsTokens.UVS_COMPLETE;
+
 		/// <summary>Lowest supported RPC Protocol Version</summary>
 		protected const int m_UNIRPC_VERSION_LOWEST = 1;
 
