@@ -186,6 +186,7 @@ namespace PRIRITRO.UODOTNET
 			if (address == null)
 				throw Failure(81011, m_Host);
 			m_Socket = new UniRPCSocket(family, SocketType.Stream, ProtocolType.Tcp);
+			m_Socket.NoDelay = true;
 			TimeoutSeconds = m_TimeoutSeconds;
 			try
 			{

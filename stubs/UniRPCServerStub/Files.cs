@@ -138,6 +138,8 @@ namespace PRIRITRO.UODOTNET.Stub
 		private int ReadLock(string folder, string id, int flag)
 		{
 			int kind = flag & ~1;
+			if (kind != RPCTokens.UNI_EXCLUSIVE_UPDATE && kind != RPCTokens.UNI_SHARED_READ)
+				return 0;
 			return Store.LockRecord(Number, folder, id, kind == RPCTokens.UNI_EXCLUSIVE_UPDATE, kind == RPCTokens.UNI_SHARED_READ, (flag & 1) == 1);
 		}
 
