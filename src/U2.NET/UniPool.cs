@@ -402,7 +402,7 @@ namespace PRIRITRO.UODOTNET
                     UniRoot.UniLog(UniRoot.UniTraceLevel.UO_VERBOSE, "UniPool::CloseIdleConnections() CalculatedDateTime" + us.FreedTime.AddMilliseconds(UniObjects.IdleRemoveThreshold));
                     int diff = System.DateTime.Compare(System.DateTime.Now, us.FreedTime.AddMilliseconds(UniObjects.IdleRemoveThreshold));
                     UniRoot.UniLog(UniRoot.UniTraceLevel.UO_VERBOSE, "UniPool::CloseIdleConnections() diff = " + diff);
-                    if (diff >= 0 && m_AvailableConnections.Count + m_BusyConnections.Count > m_MinPoolSize)
+                    if (diff >= 0 && m_AvailableConnections.Count + m_BusyConnections.Count - closed.Count > m_MinPoolSize)
                     {
                         UniRoot.UniLog(UniRoot.UniTraceLevel.UO_VERBOSE, "UniPool::CloseIdleConnections() Calling Disconnect() for sessions "
                             + us.UserName + us.HostName + us.Account);
