@@ -28,7 +28,7 @@ namespace PRIRITRO.UODOTNET.Tests
 		private string Certificate(string name)
 		{
 			string pem = Path.Combine(m_Folder, name + ".pem"), key = Path.Combine(m_Folder, name + ".key"), p12 = Path.Combine(m_Folder, name + ".p12");
-			Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost -addext subjectAltName=DNS:localhost -keyout \"" + key + "\" -out \"" + pem + "\"");
+			Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost/O=uotest-" + Guid.NewGuid().ToString("N") + " -addext subjectAltName=DNS:localhost -keyout \"" + key + "\" -out \"" + pem + "\"");
 			Run("openssl", "pkcs12 -export -in \"" + pem + "\" -inkey \"" + key + "\" -out \"" + p12 + "\" -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
 			return p12;
 		}
