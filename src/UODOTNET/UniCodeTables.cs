@@ -27,16 +27,16 @@ namespace PRIRITRO.UODOTNET
 	/// <summary>Error codes UniSession reports through UniErrorMessage.</summary>
 	internal static class UniErrorCodes
 	{
-		internal static int UVE_CANNOT_CREATE_OBJECT_UNIDATASET_SELECT_IS_RUNNING = 30114;
-		internal static int UVE_COMPRESSION_NOT_SUPPORTED = 30096;
-		internal static int UVE_ENCRYPTION_NOT_SUPPORTED = 30096;
-		internal static int UVE_INVALID_ACCOUNT_PATH = 39129;
-		internal static int UVE_INVALID_USER_NAME_SPECIFIED = 80011;
-		internal static int UVE_LOCKING_TABLE_EXCEPTION = 30002;
-		internal static int UVE_MUST_BE_IN_RANGE_OF0_64 = 30098;
-		internal static int UVE_SESSION_IS_INVALID = 39120;
-		internal static int UVE_Uniobjects_unsupported_service = 91;
-		internal static int UVE_VALUE_IS_OUT_OF_RANGE = 14022;
+		internal const int UVE_CANNOT_CREATE_OBJECT_UNIDATASET_SELECT_IS_RUNNING = 30114;
+		internal const int UVE_COMPRESSION_NOT_SUPPORTED = 30096;
+		internal const int UVE_ENCRYPTION_NOT_SUPPORTED = 30096;
+		internal const int UVE_INVALID_ACCOUNT_PATH = 39129;
+		internal const int UVE_INVALID_USER_NAME_SPECIFIED = 80011;
+		internal const int UVE_LOCKING_TABLE_EXCEPTION = 30002;
+		internal const int UVE_MUST_BE_IN_RANGE_OF0_64 = 30098;
+		internal const int UVE_SESSION_IS_INVALID = 39120;
+		internal const int UVE_Uniobjects_unsupported_service = 91;
+		internal const int UVE_VALUE_IS_OUT_OF_RANGE = 14022;
 	}
 
 	/// <summary>Mark characters.</summary>
