@@ -272,6 +272,8 @@ namespace PRIRITRO.UODOTNET.Stub
 		private void SetRequest(string file)
 		{
 			List<string> ids = Split(Str(3), Store.IM);
+			List<string> data = Split(Str(4), Store.IM);
+			List<string> fields = m_In.ArgumentCount > 5 ? Split(Str(5), Store.FM) : null;
 			int flag = Int(2);
 			List<string> readIds = new List<string>(), statuses = new List<string>(), records = new List<string>();
 			int code = 0;
@@ -289,7 +291,7 @@ namespace PRIRITRO.UODOTNET.Stub
 						if (status == 0)
 						{
 							if (m_Request != RPCTokens.UNIT_FH_READTEXT_N)
-								record = Fields(file, id, record, Split(Str(5), Store.FM), ref status);
+								record = Fields(file, id, record, fields, ref status);
 							readIds.Add(id);
 							statuses.Add("0");
 							records.Add(record);
@@ -307,11 +309,10 @@ namespace PRIRITRO.UODOTNET.Stub
 							Write(file, id, null);
 						break;
 					default:
-						List<string> data = Split(Str(4), Store.IM);
 						string value = i < data.Count ? data[i] : "";
 						status = UpdateLock(file, id, flag >= 5, flag == 1 || flag == 6) != 0 ? 30002 : 0;
 						if (status == 0 && m_Request != RPCTokens.UNIT_FH_WRITERECORDS)
-							value = SetFields(file, record ?? "", Split(Str(5), Store.FM), value, ref status);
+							value = SetFields(file, record ?? "", fields, value, ref status);
 						if (status == 0)
 							Write(file, id, value);
 						break;
