@@ -829,9 +829,9 @@ namespace PRIRITRO.UODOTNET
 			        byteValue = (byte[])values[0];
 			    }
 			    if ((byteValue != null) && (values.Count == 1) &&
-			        (convertedZeroString.Length == values.Count))
+			        (convertedZeroString.Length == byteValue.Length))
 			    {
-				values[0] = insertString;
+				values[0] = (m_Session != null && m_Session.IsActive) ? m_Session.UniCodeStringToByteArray(insertString) : UniCodeStringToByteArray(m_Encoding, insertString);
 				}
 				else
 				{
@@ -1228,7 +1228,7 @@ namespace PRIRITRO.UODOTNET
 			        byteValue = (byte[])values[0];
 			    }
 			    if ((byteValue != null) && (values.Count == 1) &&
-			        (convertedZeroString.Length == values.Count))
+			        (convertedZeroString.Length == byteValue.Length))
 			    {
 				values[0] = pByteArray;
 				}
@@ -2397,7 +2397,7 @@ namespace PRIRITRO.UODOTNET
 
 			if (aField < 0 || aField > fieldVectorCount)
 			{
-				return 0;
+				return except_val;
 			}
 
 			if (aField == 0)
@@ -2417,8 +2417,8 @@ namespace PRIRITRO.UODOTNET
 			{
 				if (valueVectorCount == 1)
 				{
-					string element = fieldVector[0].ToString();
-					if (element.Equals("[]"))
+					ArrayList element = (ArrayList) fieldVector[0];
+					if (element.Count == 1 && ((byte[]) element[0]).Length == 0)
 					{
 						return except_val; 
 					}
@@ -2438,7 +2438,7 @@ namespace PRIRITRO.UODOTNET
 			{
 				if (subValueVectorCount == 1)
 				{
-					string element = valueVector[0].ToString();
+					byte[] element = (byte[]) valueVector[0];
 					if (element.Length == 0)
 					{
 						return except_val;

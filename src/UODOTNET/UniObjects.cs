@@ -144,7 +144,7 @@ namespace PRIRITRO.UODOTNET
 				UniPool pool;
 				lock (m_Pools)
 				{
-					string key = PoolKey(pHostName, pPortNumber, pUserID, pAccount, pService, pSecure);
+					string key = PoolKey(pHostName, pPortNumber, pUserID, pPassword, pAccount, pService, pSecure);
 					if (!m_Pools.TryGetValue(key, out pool))
 					{
 						if (PerformanceCounter == null)
@@ -183,7 +183,7 @@ namespace PRIRITRO.UODOTNET
 				UniPool pool;
 				lock (m_Pools)
 				{
-					m_Pools.TryGetValue(PoolKey(pSession.HostName, pSession.HostPort, pSession.UserName,
+					m_Pools.TryGetValue(PoolKey(pSession.HostName, pSession.HostPort, pSession.UserName, pSession.Password,
 						pSession.Account, pSession.Service, pSession.IsSecure), out pool);
 				}
 				if (pool != null)
@@ -199,9 +199,9 @@ namespace PRIRITRO.UODOTNET
 			UniRoot.UniLog(UniRoot.UniTraceLevel.UO_INFO, "Exit UniObjects::CloseSession()");
 		}
 
-		private static string PoolKey(string host, int port, string user, string account, string service, bool secure)
+		private static string PoolKey(string host, int port, string user, string password, string account, string service, bool secure)
 		{
-			return host + "|" + port + "|" + user + "|" + account + "|" + service + "|" + secure;
+			return host + "|" + port + "|" + user + "|" + password + "|" + account + "|" + service + "|" + secure;
 		}
 
 		private static void CheckPoolSetting(string setting)

@@ -1149,7 +1149,7 @@ namespace PRIRITRO.UODOTNET
             {
                 UniLog(UniTraceLevel.UO_INFO, "Enter UniFile::ReadNamedField(" + " string  aRecordID, string aFieldName )");
 
-                CheckEntryConditions(THROW_EXCEPTION, CHECK_RECORD);
+                CheckEntryConditions(THROW_EXCEPTION, NO_RECORD);
                 //create the temp array, because that's what ReadRecord expects
                 String[] recordIDs = new String[] { pRecordID };
                 UniDataSet aDataSet = ReadRecords(recordIDs, pFieldNames);

@@ -41,6 +41,11 @@ namespace PRIRITRO.UODOTNET.Tests
 			Assert.Equal(3, array.Length(2, 2));
 			Assert.Equal(0, m_Session.CreateUniDynArray("").Count());
 			Assert.Equal(0, m_Session.CreateUniDynArray("").Dcount());
+			UniDynArray gaps = m_Session.CreateUniDynArray("p" + FM + FM + "q" + VM);
+			Assert.Equal(0, gaps.Dcount(2));
+			Assert.Equal(0, gaps.Dcount(7));
+			Assert.Equal(2, gaps.Dcount(3));
+			Assert.Equal(0, gaps.Dcount(3, 2));
 			Assert.Equal(Sample().ToString(), m_Session.ByteArrayToUniCodeString(Sample().ToByteArray()));
 		}
 
@@ -58,6 +63,10 @@ namespace PRIRITRO.UODOTNET.Tests
 			Assert.Equal("new" + VM + "b" + VM + "c" + SM + "d", array.Extract(2).ToString());
 			array.Insert(1, "first");
 			Assert.Equal("first" + FM + "a", array.Extract(1).ToString() + FM + array.Extract(2).ToString());
+			array = m_Session.CreateUniDynArray("p" + FM + FM + "q");
+			array.Insert(2, 1, -1, "y");
+			array.Insert(3, 1, -1, m_Session.UniCodeStringToByteArray("z"));
+			Assert.Equal("p" + FM + "y" + FM + "q" + SM + "z", array.ToString());
 		}
 
 		[Fact]

@@ -56,10 +56,10 @@ namespace PRIRITRO.UODOTNET.Tests
 		public void FieldsByNumberAndByDictionaryName()
 		{
 			UniFile file = m_Session.CreateUniFile(m_Name);
+			Assert.Equal("Brian" + FM + "Paris", file.ReadNamedFields("2", new[] { "NAME", "CITY" }).ToString());
 			Assert.Equal("London", file.ReadField("1", 2).ToString());
 			Assert.Equal("10" + FM + "Ada", file.ReadFields("1", new[] { 3, 1 }).ToString());
 			Assert.Equal("Paris", file.ReadNamedField("2", "CITY").ToString());
-			Assert.Equal("Brian" + FM + "Paris", file.ReadNamedFields("2", new[] { "NAME", "CITY" }).ToString());
 
 			file.WriteField("1", 2, "Oxford");
 			file.WriteFields("1", new[] { 3, 4 }, m_Session.CreateUniDynArray("11" + FM + "x"));

@@ -39,11 +39,11 @@ namespace PRIRITRO.UODOTNET.Tests
 		}
 
 		/// <summary>Opens a session and returns its index, or the message of the exception that refused it.</summary>
-		public string Open(int port, string account)
+		public string Open(int port, string account, string password = ServerFixture.Password)
 		{
 			try
 			{
-				m_Sessions.Add(UniObjects.OpenSession("localhost", port, ServerFixture.User, ServerFixture.Password, account));
+				m_Sessions.Add(UniObjects.OpenSession("localhost", port, ServerFixture.User, password, account));
 				return (m_Sessions.Count - 1).ToString();
 			}
 			catch (Exception e)

@@ -27,6 +27,7 @@ namespace PRIRITRO.UODOTNET.Tests
 				Assert.Equal("0", domain.Open(m_Server.Port, m_Server.Account));
 				Assert.Equal(1, domain.Counter("Current # connection pools"));
 				Assert.Equal(1, domain.Counter(PooledConnections));
+				Assert.Contains("80011", domain.Open(m_Server.Port, m_Server.Account, "wrong"));
 				Assert.Equal("1", domain.Open(m_Server.Port, m_Server.Account));
 				Assert.Equal(2, domain.Counter(PooledConnections));
 
