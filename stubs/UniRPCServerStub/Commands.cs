@@ -62,7 +62,7 @@ namespace PRIRITRO.UODOTNET.Stub
 				Reply(Error(14023, "Invalid file handle"));
 				return;
 			}
-			m_Lists[list] = Store.Ids(file);
+			m_Lists[list] = Ids(file);
 			Reply(0);
 		}
 
@@ -77,6 +77,7 @@ namespace PRIRITRO.UODOTNET.Stub
 			string[] words = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			string verb = words.Length > 0 ? words[0].ToUpperInvariant() : "";
 			int list = 0;
+			m_SystemReturnCode = 0;
 			switch (verb)
 			{
 				case "SELECT":
@@ -88,7 +89,8 @@ namespace PRIRITRO.UODOTNET.Stub
 					}
 					if (words.Length == 4 && words[2].ToUpperInvariant() == "TO")
 						list = int.Parse(words[3]);
-					m_Lists[list] = Store.Ids(Store.FilePath(words[1], false));
+					m_Lists[list] = Ids(Store.FilePath(words[1], false));
+					m_SystemReturnCode = m_Lists[list].Count;
 					break;
 				case "CLEARSELECT":
 					if (words.Length > 1 && words[1].ToUpperInvariant() == "ALL")
@@ -184,7 +186,7 @@ namespace PRIRITRO.UODOTNET.Stub
 			decimal total = 0;
 			for (int i = 0; i < quantities.Length && i < prices.Length; i++)
 				total += decimal.Parse(quantities[i], CultureInfo.InvariantCulture) * decimal.Parse(prices[i], CultureInfo.InvariantCulture);
-			args[2] = total.ToString(CultureInfo.InvariantCulture);
+			args[2] = total.ToString("0.############################", CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>The records of a file as a DataSet: table named by the file, column _ID, then the named fields.</summary>
@@ -199,7 +201,7 @@ namespace PRIRITRO.UODOTNET.Stub
 			table.Columns.Add("_ID").ColumnMapping = mapping;
 			foreach (string field in fields)
 				table.Columns.Add(field).ColumnMapping = mapping;
-			foreach (string id in Store.Ids(file))
+			foreach (string id in Ids(file))
 			{
 				DataRow row = table.NewRow();
 				row["_ID"] = id;
@@ -228,7 +230,7 @@ namespace PRIRITRO.UODOTNET.Stub
 				args[3] = data.GetXmlSchema();
 				args[4] = "0";
 			}
-			catch (IOException e)
+			catch (Exception e)
 			{
 				args[4] = Error(e is FileNotFoundException ? 14002 : 40008, e.Message).ToString();
 				args[5] = e.Message;
@@ -253,7 +255,7 @@ namespace PRIRITRO.UODOTNET.Stub
 				args[2] = Records(xmap[0], xmap[1].Split(Store.VM), false).GetXml();
 				args[3] = "0";
 			}
-			catch (IOException e)
+			catch (Exception e)
 			{
 				args[3] = Error(e is FileNotFoundException ? 14002 : 40008, e.Message).ToString();
 				args[4] = e.Message;
@@ -288,8 +290,6 @@ namespace PRIRITRO.UODOTNET.Stub
 			}
 			catch (Exception e)
 			{
-				if (!(e is IOException || e is System.Xml.XmlException))
-					throw;
 				args[2] = Error(e is FileNotFoundException ? 14002 : 40008, e.Message).ToString();
 				args[3] = e.Message;
 			}

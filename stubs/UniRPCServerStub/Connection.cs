@@ -21,6 +21,7 @@ namespace PRIRITRO.UODOTNET.Stub
 		private int m_NextHandle = 1;
 		private readonly List<string>[] m_Lists = new List<string>[11];
 		private string m_UserReturnCode = "";
+		private int m_SystemReturnCode;
 		private string m_LastError = "";
 		private string m_Map = "DEFAULT";
 		private string m_Locale = "DEFAULT";
@@ -48,7 +49,15 @@ namespace PRIRITRO.UODOTNET.Stub
 					while (true)
 					{
 						m_In.Receive(reader);
-						Dispatch();
+						try
+						{
+							Dispatch();
+						}
+						catch (Exception e)
+						{
+							// A request the stand-in cannot serve is refused; the session goes on.
+							Reply(Error(14022, e.Message), 0);
+						}
 						m_Out.Send(writer, m_In.ReadEncryptionMask());
 						writer.Flush();
 					}
@@ -232,7 +241,7 @@ namespace PRIRITRO.UODOTNET.Stub
 				case UniObjectsTokens.AT_TRANSACTION: value = m_Levels.Count > 0 ? Number + "." + m_Transactions : ""; break;
 				case UniObjectsTokens.AT_DATA_PENDING: value = ""; break;
 				case UniObjectsTokens.AT_USER_RETURN_CODE: value = m_UserReturnCode; break;
-				case UniObjectsTokens.AT_SYSTEM_RETURN_CODE: value = "0"; break;
+				case UniObjectsTokens.AT_SYSTEM_RETURN_CODE: value = m_SystemReturnCode.ToString(); break;
 				case UniObjectsTokens.AT_NULL_STR: value = Store.SQLNULL.ToString(); break;
 				case UniObjectsTokens.AT_SCHEMA: value = ""; break;
 				case UniObjectsTokens.NUM_AT_VARIABLES: value = m_Levels.Count.ToString(); break;

@@ -34,6 +34,27 @@ namespace PRIRITRO.UODOTNET.Stub
 				Store.WriteFile(path, record);
 		}
 
+		/// <summary>The record ids of a file as this connection sees it: its transaction's writes and deletes too.</summary>
+		private List<string> Ids(string folder)
+		{
+			List<string> ids = Store.Ids(folder);
+			foreach (Dictionary<string, string> level in m_Levels)
+			{
+				foreach (KeyValuePair<string, string> write in level)
+				{
+					string id = Path.GetFileName(write.Key);
+					if (Path.GetDirectoryName(write.Key) != folder || (write.Value != null) == ids.Contains(id))
+						continue;
+					if (write.Value == null)
+						ids.Remove(id);
+					else
+						ids.Add(id);
+				}
+			}
+			ids.Sort(StringComparer.Ordinal);
+			return ids;
+		}
+
 		private void Transaction(int key)
 		{
 			if (key == 1)
@@ -81,7 +102,7 @@ namespace PRIRITRO.UODOTNET.Stub
 			if (type.StartsWith("I"))
 				return Evaluate(folder, id, record, Store.Field(descriptor, 2), depth + 1);
 			if (type.StartsWith("D") && int.TryParse(Store.Field(descriptor, 2), out number))
-				return Store.Field(record, number);
+				return number == 0 ? id : Store.Field(record, number);
 			return null;
 		}
 
@@ -181,10 +202,11 @@ namespace PRIRITRO.UODOTNET.Stub
 			{
 				case RPCTokens.UNIT_FH_CLOSE:
 					m_Files.Remove(Int(1));
+					Store.ReleaseAll(Number, file);
 					Reply(0);
 					break;
 				case RPCTokens.UNIT_FH_CLEAR:
-					foreach (string id in Store.Ids(file))
+					foreach (string id in Ids(file))
 						Write(file, id, null);
 					Reply(0);
 					break;
@@ -423,11 +445,12 @@ namespace PRIRITRO.UODOTNET.Stub
 			string file;
 			if (!m_Files.TryGetValue(handle, out file) || !Indexes(file).Contains(name))
 			{
+				m_Lists[list] = null;
 				Reply(Error(30097, "No index " + name), 1);
 				return;
 			}
 			List<string> selected = new List<string>();
-			foreach (string id in Store.Ids(file))
+			foreach (string id in Ids(file))
 			{
 				foreach (string key in (Value(file, id, Read(file, id) ?? "", name, 0) ?? "").Split(Store.VM))
 				{

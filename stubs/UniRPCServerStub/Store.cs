@@ -213,18 +213,22 @@ namespace PRIRITRO.UODOTNET.Stub
 			}
 		}
 
-		/// <summary>Drops every lock of a connection that ends.</summary>
-		internal static void ReleaseAll(int c)
+		/// <summary>Drops every lock of a connection that ends, or its record and file locks of a file it closes.</summary>
+		internal static void ReleaseAll(int c, string only = null)
 		{
 			lock (m_Locks)
 			{
 				foreach (string key in new List<string>(m_RecordLocks.Keys))
 				{
 					int split = key.IndexOf('\0');
-					ReleaseRecord(c, key.Substring(0, split), key.Substring(split + 1));
+					if (only == null || key.Substring(0, split) == only)
+						ReleaseRecord(c, key.Substring(0, split), key.Substring(split + 1));
 				}
 				foreach (string file in new List<string>(m_FileLocks.Keys))
-					UnlockFile(c, file);
+					if (only == null || file == only)
+						UnlockFile(c, file);
+				if (only != null)
+					return;
 				foreach (int n in new List<int>(m_TaskLocks.Keys))
 					ReleaseTask(c, n);
 			}

@@ -113,6 +113,8 @@ namespace PRIRITRO.UODOTNET.Tests
 			m_Session.CreateUniFile(created).Write("1", "made");
 
 			Assert.Throws<UniCommandException>(() => command.Reply("again"));
+			command.Command = "SSELECT " + m_Name + " TO 11";
+			Assert.Equal(14022, Assert.Throws<UniCommandException>(() => command.Execute()).ErrorCode);
 			command.Command = "NOSUCH.VERB";
 			Assert.Equal(31000, Assert.Throws<UniCommandException>(() => command.Execute()).ErrorCode);
 			Assert.Contains("NOSUCH.VERB", m_Session.LastServerError);

@@ -34,7 +34,7 @@ namespace PRIRITRO.UODOTNET.Tests
 			sub.SetArg(0, "2" + vm + "3");
 			sub.SetArg(1, m_Session.CreateUniDynArray("1.5" + vm + "10"));
 			sub.Call();
-			Assert.Equal("33.0", sub.GetArg(2));
+			Assert.Equal("33", sub.GetArg(2));
 			Assert.Equal(2, sub.GetArgDynArray(0).Dcount(1, 0));
 			Assert.Equal(40003, Assert.Throws<UniSubroutineException>(() => sub.GetArg(3)).ErrorCode);
 			Assert.Equal(40003, Assert.Throws<UniSubroutineException>(() => sub.SetArg(-1, "x")).ErrorCode);
@@ -89,6 +89,8 @@ namespace PRIRITRO.UODOTNET.Tests
 			xml.GenerateXML("LIST " + m_Name + " DESC", "ELEMENTS");
 			Assert.Contains("<DESC>Pen</DESC>", xml.XMLString);
 
+			Assert.Throws<UniXMLException>(() => xml.GenerateXML("LIST " + m_Name + " COLOUR", ""));
+			Assert.Equal(40008, xml.Errcode);
 			UniXMLException e = Assert.Throws<UniXMLException>(() => xml.GenerateXML("LIST NO.SUCH.FILE", ""));
 			Assert.Contains("NO.SUCH.FILE", e.Message);
 			Assert.Equal(14002, xml.Errcode);
