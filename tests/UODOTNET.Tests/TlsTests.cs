@@ -10,12 +10,16 @@ namespace PRIRITRO.UODOTNET.Tests
 	public sealed class TlsServers : IDisposable
 	{
 		private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "uotls-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_Store = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono");
+		private readonly string[] m_Trusted;
 
 		public TlsServers()
 		{
 			Directory.CreateDirectory(m_Folder);
 			Trusted = new ServerFixture(Certificate("trusted"), "pw");
+			string[] before = StoreFiles();
 			Run("cert-sync", "--user \"" + Path.Combine(m_Folder, "trusted.pem") + "\"");
+			m_Trusted = Array.FindAll(StoreFiles(), file => Array.IndexOf(before, file) < 0);
 			Untrusted = new ServerFixture(Certificate("untrusted"), "pw");
 			Client = new X509Certificate2(Certificate("client"), "pw");
 		}
@@ -45,8 +49,16 @@ namespace PRIRITRO.UODOTNET.Tests
 			}
 		}
 
+		/// <summary>The files of the user's Mono certificate store, so that the test removes what cert-sync adds.</summary>
+		private string[] StoreFiles()
+		{
+			return Directory.Exists(m_Store) ? Directory.GetFiles(m_Store, "*", SearchOption.AllDirectories) : new string[0];
+		}
+
 		public void Dispose()
 		{
+			foreach (string file in m_Trusted)
+				File.Delete(file);
 			Trusted.Dispose();
 			Untrusted.Dispose();
 			Directory.Delete(m_Folder, true);
