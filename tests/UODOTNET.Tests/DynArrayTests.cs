@@ -63,10 +63,11 @@ namespace PRIRITRO.UODOTNET.Tests
 			Assert.Equal("new" + VM + "b" + VM + "c" + SM + "d", array.Extract(2).ToString());
 			array.Insert(1, "first");
 			Assert.Equal("first" + FM + "a", array.Extract(1).ToString() + FM + array.Extract(2).ToString());
-			array = m_Session.CreateUniDynArray("p" + FM + FM + "q");
+			array = m_Session.CreateUniDynArray("p" + FM + FM + FM + "q");
 			array.Insert(2, 1, -1, "y");
 			array.Insert(3, 1, -1, m_Session.UniCodeStringToByteArray("z"));
-			Assert.Equal("p" + FM + "y" + FM + "q" + SM + "z", array.ToString());
+			array.Insert(4, 1, -1, "r");
+			Assert.Equal("p" + FM + "y" + FM + "z" + FM + "q" + SM + "r", array.ToString());
 		}
 
 		[Fact]
