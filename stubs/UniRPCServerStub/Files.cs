@@ -42,13 +42,11 @@ namespace PRIRITRO.UODOTNET.Stub
 			{
 				foreach (KeyValuePair<string, string> write in level)
 				{
-					string id = Path.GetFileName(write.Key);
-					if (Path.GetDirectoryName(write.Key) != folder || (write.Value != null) == ids.Contains(id))
+					if (Path.GetDirectoryName(write.Key) != folder)
 						continue;
-					if (write.Value == null)
-						ids.Remove(id);
-					else
-						ids.Add(id);
+					ids.Remove(Path.GetFileName(write.Key));
+					if (write.Value != null)
+						ids.Add(Path.GetFileName(write.Key));
 				}
 			}
 			ids.Sort(StringComparer.Ordinal);
@@ -202,7 +200,7 @@ namespace PRIRITRO.UODOTNET.Stub
 			{
 				case RPCTokens.UNIT_FH_CLOSE:
 					m_Files.Remove(Int(1));
-					Store.ReleaseAll(Number, file);
+					Store.ReleaseFile(Number, file);
 					Reply(0);
 					break;
 				case RPCTokens.UNIT_FH_CLEAR:

@@ -213,8 +213,8 @@ namespace PRIRITRO.UODOTNET.Stub
 			}
 		}
 
-		/// <summary>Drops every lock of a connection that ends, or its record and file locks of a file it closes.</summary>
-		internal static void ReleaseAll(int c, string only = null)
+		/// <summary>Drops a connection's record and file locks in a file it closes, or in every file for null.</summary>
+		internal static void ReleaseFile(int c, string only)
 		{
 			lock (m_Locks)
 			{
@@ -227,8 +227,15 @@ namespace PRIRITRO.UODOTNET.Stub
 				foreach (string file in new List<string>(m_FileLocks.Keys))
 					if (only == null || file == only)
 						UnlockFile(c, file);
-				if (only != null)
-					return;
+			}
+		}
+
+		/// <summary>Drops every lock of a connection that ends.</summary>
+		internal static void ReleaseAll(int c)
+		{
+			lock (m_Locks)
+			{
+				ReleaseFile(c, null);
 				foreach (int n in new List<int>(m_TaskLocks.Keys))
 					ReleaseTask(c, n);
 			}
