@@ -961,10 +961,10 @@ namespace PRIRITRO.UODOTNET
 				throw new UniRPCPacketException(strMsg);
 			}
 			
-			m_DataInfoBuffer[anIndex * 8] = (byte) ((SupportClass.URShift(m_UNIRPC_DOUBLE_LENGTH, 24)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(m_UNIRPC_DOUBLE_LENGTH, 16)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(m_UNIRPC_DOUBLE_LENGTH, 8)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(m_UNIRPC_DOUBLE_LENGTH, 0)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8] = (byte) ((SupportClass.URShift(aDouble.Length, 24)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(aDouble.Length, 16)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(aDouble.Length, 8)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(aDouble.Length, 0)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(5, 24)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(5, 16)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(5, 8)) & 0xFF);
@@ -1054,10 +1054,10 @@ namespace PRIRITRO.UODOTNET
 				throw new UniRPCPacketException(strMsg);
 			}
 			
-			m_DataInfoBuffer[anIndex * 8] = (byte) ((SupportClass.URShift(m_UNIRPC_INT_LENGTH, 24)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(m_UNIRPC_INT_LENGTH, 16)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(m_UNIRPC_INT_LENGTH, 8)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(m_UNIRPC_INT_LENGTH, 0)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8] = (byte) ((SupportClass.URShift(anInteger.Length, 24)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(anInteger.Length, 16)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(anInteger.Length, 8)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(anInteger.Length, 0)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(4, 24)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(4, 16)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(4, 8)) & 0xFF);

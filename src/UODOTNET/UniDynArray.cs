@@ -2360,12 +2360,12 @@ namespace PRIRITRO.UODOTNET
 				int j = 1;
 				for (; j < markbytes.Length; j++) 
 				{
-					if (markbytes[j] != src[index + j]) 
+					if (index + j >= src.Length || markbytes[j] != src[index + j]) 
 					{
 						break;
 					}
 				}
-				if (j != markbytes.Length && index < src.Length - 1 )
+				if (j != markbytes.Length)
 				{
 					index = Array.IndexOf<byte>(src, markbytes[0] , index + 1);
 				}

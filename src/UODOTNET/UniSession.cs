@@ -116,8 +116,8 @@ namespace PRIRITRO.UODOTNET
                 UniLog(UniTraceLevel.UO_ERROR, myMsg);
 				throw e;
 			}
-			m_Conn = new UniRPCConnection(aSession.m_Conn);
 			InitDefaultValues();
+			m_Conn = new UniRPCConnection(aSession.m_Conn);
             UniLog(UniTraceLevel.UO_INFO, "Exit UniSession::UniSession(UniSession aSession)");
 		}
 
@@ -2306,7 +2306,8 @@ namespace PRIRITRO.UODOTNET
             set
             {
                 if ((value < 0)
-                    || (value > (int)UniObjects.ReleaseStrategy.CHANGE_RELEASE))
+                    || (value > ((int)UniObjects.ReleaseStrategy.WRITE_RELEASE | (int)UniObjects.ReleaseStrategy.READ_RELEASE
+                        | (int)UniObjects.ReleaseStrategy.EXPLICIT_RELEASE | (int)UniObjects.ReleaseStrategy.CHANGE_RELEASE)))
                 {
                     string msg = "UniSession.LockStrategy failed: " +
 							" Strategy either" +

@@ -205,7 +205,12 @@ namespace PRIRITRO.UODOTNET
 
                     m_UniReturnCode = inPacket.UniRPCPMessage.ReadInteger(0);
                     if (m_UniReturnCode != UniRPC.UVS_COMPLETE)
+                    {
                         m_UniTransactionStatus = inPacket.UniRPCPMessage.ReadInteger(0);
+                        UniTransactionException tluniSessEx = new UniTransactionException(UniErrorMessage.GetErrorMessage(m_UniReturnCode));
+                        UniRoot.UniLog(UniTraceLevel.UO_ERROR, tluniSessEx.Message + " Source: " + tluniSessEx.Source + " Method: " + tluniSessEx.TargetSite);
+                        throw tluniSessEx;
+                    }
                     else
                         m_UniTransactionStatus = UniRPC.UVS_COMPLETE;
                     UniRoot.UniLog(UniTraceLevel.UO_VERBOSE, "UniTransaction::ServerTransaction( int aKey ) " + m_UniReturnCode);

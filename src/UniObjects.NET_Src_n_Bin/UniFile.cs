@@ -1026,6 +1026,7 @@ namespace PRIRITRO.UODOTNET
 
                 UniLog(UniTraceLevel.UO_INFO, "Enter UniFile::ReadFields(" + " string  aRecordID, int[] aFieldNumberSet )");
 
+                m_UniRecordID = aRecordID;
                 CheckEntryConditions(THROW_EXCEPTION, NO_RECORD);
                 byte[] aFieldNumberSetByteArray = m_Session.GetDelimitedByteArrayRecordID(aFieldNumberSet, 1);
 
@@ -1485,6 +1486,14 @@ namespace PRIRITRO.UODOTNET
                     {
                         ret_val = m_Session.CreateUniDataSet(aRecordIDSet, reducedRecordByteArray,
                                             reducedTimeStampByteArray, reducedRecordIdSetByteArray, optionalRecordSeparator );
+                    }
+                    if (m_UniFileReturnCode != RPCTokens.RPC_FILE_READ_OK && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
+                    {
+                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String fullMessage = e.Message + " Source: " + e.Source + " Method: UniDataSet Read(" + " string[] aRecordIDSet)";
+                        UniLog(UniTraceLevel.UO_ERROR, fullMessage);
+                        throw e;
                     }
                     UniLog(UniTraceLevel.UO_INFO, "Exit UniFile::Read(" + " string[] aRecordIDSet)");
                     return ret_val;

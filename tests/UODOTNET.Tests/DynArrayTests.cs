@@ -47,6 +47,9 @@ namespace PRIRITRO.UODOTNET.Tests
 			Assert.Equal(2, gaps.Dcount(3));
 			Assert.Equal(0, gaps.Dcount(3, 2));
 			Assert.Equal(Sample().ToString(), m_Session.ByteArrayToUniCodeString(Sample().ToByteArray()));
+			byte[] fm = m_Session.UniCodeStringToByteArray(FM);
+			Assert.Equal(1, new UniDynArray(m_Session, new byte[] { (byte)'a', fm[0] }).Dcount());
+			Assert.Equal(1, new UniDynArray(m_Session, new byte[] { (byte)'a', fm[0], fm[1] }).Dcount());
 		}
 
 		[Fact]

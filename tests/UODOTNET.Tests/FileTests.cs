@@ -92,6 +92,7 @@ namespace PRIRITRO.UODOTNET.Tests
 			Assert.Null(m_Server.ReadRecord(m_Name, "5"));
 			Assert.Null(m_Server.ReadRecord(m_Name, "6"));
 			Assert.Equal(1, file.ReadRecords(new[] { "1", "5" }).RowCount);
+			Assert.Equal(30001, Assert.Throws<UniFileException>(() => file.ReadRecords(new[] { "5" })).ErrorCode);
 		}
 
 		[Fact]
@@ -147,6 +148,8 @@ namespace PRIRITRO.UODOTNET.Tests
 				mine.UniFileReleaseStrategy = (int)UniObjects.ReleaseStrategy.READ_RELEASE;
 				mine.Read("1");
 				Assert.False(theirs.IsRecordLocked("1"));
+				mine.ReadFields("2", new[] { 1 });
+				Assert.False(theirs.IsRecordLocked("2"));
 				// WRITE_RELEASE lets go when the record is written; CHANGE_RELEASE when RecordID changes.
 				mine.UniFileReleaseStrategy = (int)UniObjects.ReleaseStrategy.WRITE_RELEASE;
 				mine.Read("1");
@@ -159,6 +162,10 @@ namespace PRIRITRO.UODOTNET.Tests
 				mine.RecordID = "1";
 				Assert.False(theirs.IsRecordLocked("2"));
 				Assert.Throws<UniFileException>(() => mine.UniFileReleaseStrategy = 99);
+				// A session's combined strategy is taken by the files it opens.
+				m_Session.ReleaseStrategy = (int)UniObjects.ReleaseStrategy.WRITE_RELEASE | (int)UniObjects.ReleaseStrategy.READ_RELEASE;
+				Assert.Equal(3, m_Session.CreateUniFile(m_Name).UniFileReleaseStrategy);
+				Assert.Throws<UniSessionException>(() => m_Session.ReleaseStrategy = 16);
 			}
 			finally
 			{

@@ -93,6 +93,7 @@ namespace PRIRITRO.UODOTNET.Tests
 			Assert.Equal(new[] { "A1", "C3" }, list.ReadListAsStringArray());
 			list.SelectMatchingAK(file, "STATE", "lost");
 			Assert.True(list.LastRecordRead);
+			Assert.Equal(30097, Assert.Throws<UniSelectListException>(() => list.SelectAlternateKey(file, "NOSUCH")).ErrorCode);
 		}
 
 		[Fact]

@@ -73,6 +73,7 @@ namespace PRIRITRO.UODOTNET.Tests
 			file.Write("4", "Gone");
 			transaction.Rollback();
 			Assert.Equal(30001, Assert.Throws<UniFileException>(() => file.Read("4")).ErrorCode);
+			Assert.Equal(30124, Assert.Throws<UniTransactionException>(() => transaction.Commit()).ErrorCode);
 		}
 
 		[Fact]

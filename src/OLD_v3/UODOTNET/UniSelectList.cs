@@ -539,6 +539,14 @@ namespace PRIRITRO.UODOTNET
                         {
                             m_LastRecordRead = false;
                         }
+                        if (m_UniReturnCode != 0)
+                        {
+                            string errMsg = UniErrorMessage.GetErrorMessage(m_UniReturnCode);
+                            UniSelectListException ex = new UniSelectListException(errMsg);
+                            string str = ex.Message + " Source: " + ex.Source + " Method: " + ex.TargetSite;
+                            UniLog(UniTraceLevel.UO_ERROR, str);
+                            throw (ex);
+                        }
                     }
                 }
                 catch (UniRPCConnectionException RPCex)
