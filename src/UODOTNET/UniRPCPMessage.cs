@@ -2,9 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-using UniRPC = PRIRITRO.UODOTNET.UniRPC;
-using UniRPCErrorMessage = PRIRITRO.UODOTNET.UniRPCErrorMessage;
-using UniRPCPacketException = PRIRITRO.UODOTNET.UniRPCPacketException;
 namespace PRIRITRO.UODOTNET
 {
 	
@@ -16,7 +13,7 @@ namespace PRIRITRO.UODOTNET
 			m_DataInfoBuffer = new byte[16384];
 			m_DataBuffer = new byte[m_UNIRPC_DEFAULT_DATA_SIZE];
 		}
-		private const byte m_UNIRPC_PATT_CHECK = (byte) (108);
+		private const byte m_UNIRPC_PATT_CHECK = 108;
 		
 		private const int m_UNIRPC_HEADER_SIZE = 24;
 		private const int m_UNIRPC_DEFAULT_PACKET_TYPE = 0;
@@ -24,8 +21,8 @@ namespace PRIRITRO.UODOTNET
 		private const int m_UNIRPC_DEFAULT_DATA_SIZE = 32768;
 		private const int m_UNIRPC_INT_LENGTH = (32 / 32); // in units of 4-bytes
 		private const int m_UNIRPC_DOUBLE_LENGTH = 1;
-		private const byte m_UNIRPC_UNCOMPRESSED = (byte) (0);
-		private const byte m_UNIRPC_COMPRESSED = (byte) (1);
+		private const byte m_UNIRPC_UNCOMPRESSED = 0;
+		private const byte m_UNIRPC_COMPRESSED = 1;
 		
 		private byte[] m_HeaderBuffer;
 		private byte[] m_DataInfoBuffer;
@@ -56,20 +53,20 @@ namespace PRIRITRO.UODOTNET
 		{
 			for (int i = 0; i < m_HeaderBuffer.Length; i++)
 			{
-				m_HeaderBuffer[i] = (byte) (0);
+				m_HeaderBuffer[i] = 0;
 			}
 			
 			m_HeaderBuffer[0] = m_UNIRPC_PATT_CHECK;
-			m_HeaderBuffer[1] = (byte) ((SupportClass.URShift(1, 0)) & 0xFF);
+			m_HeaderBuffer[1] = (byte) ((SupportClass.URShift(m_UNIRPC_VERSION_LOWEST, 0)) & 0xFF);
 			m_HeaderBuffer[8] = (byte) ((SupportClass.URShift(m_UNIRPC_DEFAULT_PACKET_TYPE, 24)) & 0xFF);
 			m_HeaderBuffer[9] = (byte) ((SupportClass.URShift(m_UNIRPC_DEFAULT_PACKET_TYPE, 16)) & 0xFF);
 			m_HeaderBuffer[10] = (byte) ((SupportClass.URShift(m_UNIRPC_DEFAULT_PACKET_TYPE, 8)) & 0xFF);
 			m_HeaderBuffer[11] = (byte) ((SupportClass.URShift(m_UNIRPC_DEFAULT_PACKET_TYPE, 0)) & 0xFF);
 			
-			m_HeaderBuffer[12] = (byte) ((SupportClass.URShift(2, 0)) & 0xFF);
+			m_HeaderBuffer[12] = (byte) ((SupportClass.URShift(m_UNIRPC_VERSION, 0)) & 0xFF);
 			
-			m_HeaderBuffer[13] = (byte) m_UNIRPC_UNCOMPRESSED;
-			m_HeaderBuffer[14] = (byte) m_UNIRPC_UNCOMPRESSED;
+			m_HeaderBuffer[13] = m_UNIRPC_UNCOMPRESSED;
+			m_HeaderBuffer[14] = m_UNIRPC_UNCOMPRESSED;
 		}
 		
 		private void  ResetData()
@@ -149,8 +146,8 @@ namespace PRIRITRO.UODOTNET
 			}
 			else
 			{
-				System.Array.Copy((System.Array) m_DataInfoBuffer, 0, (System.Array) m_DataBufferEncrypted, 0, m_CurrentArgumentCount * 8);
-				System.Array.Copy((System.Array) m_DataBuffer, 0, (System.Array) m_DataBufferEncrypted, m_CurrentArgumentCount * 8, m_DataOffset);
+				System.Array.Copy(m_DataInfoBuffer, 0, m_DataBufferEncrypted, 0, m_CurrentArgumentCount * 8);
+				System.Array.Copy(m_DataBuffer, 0, m_DataBufferEncrypted, m_CurrentArgumentCount * 8, m_DataOffset);
 			}
 			WriteEncryptionMask(anEncryptionType);
 			
@@ -221,7 +218,7 @@ namespace PRIRITRO.UODOTNET
 			int type = ((m_DataInfoBuffer[anIndex * 8 + 4] & 0xFF) << 24) + ((m_DataInfoBuffer[anIndex * 8 + 5] & 0xFF) << 16) + ((m_DataInfoBuffer[anIndex * 8 + 6] & 0xFF) << 8) + (m_DataInfoBuffer[anIndex * 8 + 7] & 0xFF);
 			
 			char[] value;
-			if (type == 2)
+			if (type == UniRPCPacket.m_UNIRPC_CHAR)
 			{
 				CheckDataRange(dataOffset, length);
 				value = new System.String(SupportClass.ToCharArray(m_DataBuffer), dataOffset, length).ToCharArray();
@@ -243,18 +240,18 @@ namespace PRIRITRO.UODOTNET
 				switch (t)
 				{
 					
-					case 0 :  {
+					case UniRPCPacket.m_UNIRPC_INT :  {
 							dataOffset += 4;
 							break;
 						}
 					
-					case 1 :  {
+					case UniRPCPacket.m_UNIRPC_DOUBLE :  {
 							dataOffset += 8;
 							break;
 						}
 					
-					case 2 :
-					case 6 :  {
+					case UniRPCPacket.m_UNIRPC_CHAR :
+					case UniRPCPacket.m_UNIRPC_FUNCNAME :  {
 							int length = ((m_DataInfoBuffer[i * 8] & 0xFF) << 24) + ((m_DataInfoBuffer[i * 8 + 1] & 0xFF) << 16) + ((m_DataInfoBuffer[i * 8 + 2] & 0xFF) << 8) + (m_DataInfoBuffer[i * 8 + 3] & 0xFF);
 							tt = length + 1;
 							dataOffset += tt;
@@ -263,19 +260,19 @@ namespace PRIRITRO.UODOTNET
 							break;
 						}
 					
-					case 4 :  {
+					case UniRPCPacket.m_UNIRPC_INT_PTR :  {
 							int length = ((m_DataInfoBuffer[i * 8] & 0xFF) << 24) + ((m_DataInfoBuffer[i * 8 + 1] & 0xFF) << 16) + ((m_DataInfoBuffer[i * 8 + 2] & 0xFF) << 8) + (m_DataInfoBuffer[i * 8 + 3] & 0xFF);
 							dataOffset += (4 * (length));
 							break;
 						}
 					
-					case 5 :  {
+					case UniRPCPacket.m_UNIRPC_DOUBLE_PTR :  {
 							int length = ((m_DataInfoBuffer[i * 8] & 0xFF) << 24) + ((m_DataInfoBuffer[i * 8 + 1] & 0xFF) << 16) + ((m_DataInfoBuffer[i * 8 + 2] & 0xFF) << 8) + (m_DataInfoBuffer[i * 8 + 3] & 0xFF);
 							dataOffset += (8 * (length));
 							break;
 						}
 					
-					case 3 :  {
+					case UniRPCPacket.m_UNIRPC_STRING :  {
 							int length = ((m_DataInfoBuffer[i * 8] & 0xFF) << 24) + ((m_DataInfoBuffer[i * 8 + 1] & 0xFF) << 16) + ((m_DataInfoBuffer[i * 8 + 2] & 0xFF) << 8) + (m_DataInfoBuffer[i * 8 + 3] & 0xFF);
 							dataOffset += length;
 							dataOffset += (((length + 3) & ~3) - (length));
@@ -322,14 +319,14 @@ namespace PRIRITRO.UODOTNET
 			
 			int type = ((m_DataInfoBuffer[anIndex * 8 + 4] & 0xFF) << 24) + ((m_DataInfoBuffer[anIndex * 8 + 5] & 0xFF) << 16) + ((m_DataInfoBuffer[anIndex * 8 + 6] & 0xFF) << 8) + (m_DataInfoBuffer[anIndex * 8 + 7] & 0xFF);
 			
-			if (type != 1)
+			if (type != UniRPCPacket.m_UNIRPC_DOUBLE)
 			{
 				throw new UniRPCPacketException(UniRPCErrorMessage.GetErrorMessage(81004));
 			}
 			
 			CheckDataRange(dataOffset, 8);
 			byte[] byteArray = new byte[8];
-			System.Array.Copy((System.Array) m_DataBuffer, dataOffset, (System.Array) byteArray, 0, 8);
+			System.Array.Copy(m_DataBuffer, dataOffset, byteArray, 0, 8);
 			System.Array.Reverse(byteArray, 0, 8);
 			return System.BitConverter.ToDouble(byteArray, 0);
 		}
@@ -348,12 +345,12 @@ namespace PRIRITRO.UODOTNET
 			
 			CheckDataRange(dataOffset, (long) length * 8);
 			double[] value = new double[length];
-			if (type == 5)
+			if (type == UniRPCPacket.m_UNIRPC_DOUBLE_PTR)
 			{
 				for (int i = 0; i < length; i++)
 				{
 					byte[] byteArray = new byte[8];
-					System.Array.Copy((System.Array) m_DataBuffer, dataOffset, (System.Array) byteArray, 0, 8);
+					System.Array.Copy(m_DataBuffer, dataOffset, byteArray, 0, 8);
 					dataOffset += 8;
 					System.Array.Reverse(byteArray, 0, 8);
 					value[i] = System.BitConverter.ToDouble(byteArray, 0);
@@ -394,7 +391,7 @@ namespace PRIRITRO.UODOTNET
 			int type = ((m_DataInfoBuffer[anIndex * 8 + 4] & 0xFF) << 24) + ((m_DataInfoBuffer[anIndex * 8 + 5] & 0xFF) << 16) + ((m_DataInfoBuffer[anIndex * 8 + 6] & 0xFF) << 8) + (m_DataInfoBuffer[anIndex * 8 + 7] & 0xFF);
 			
 			int value;
-			if (type == 0)
+			if (type == UniRPCPacket.m_UNIRPC_INT)
 			{
 				CheckDataRange(dataOffset, 4);
 				value = ((m_DataBuffer[dataOffset++] & 0xFF) << 24) + ((m_DataBuffer[   dataOffset++] & 0xFF) << 16) + ((m_DataBuffer[dataOffset++] & 0xFF) << 8) + (m_DataBuffer[dataOffset++] & 0xFF);
@@ -421,7 +418,7 @@ namespace PRIRITRO.UODOTNET
 			
 			CheckDataRange(dataOffset, (long) length * 4);
 			int[] value = new int[length];
-			if (type == 4)
+			if (type == UniRPCPacket.m_UNIRPC_INT_PTR)
 			{
 				for (int i = 0; i < length; i++)
 				{
@@ -458,11 +455,11 @@ namespace PRIRITRO.UODOTNET
 			int length = ((m_DataInfoBuffer[anIndex * 8] & 0xFF) << 24) + ((m_DataInfoBuffer[anIndex * 8 + 1] & 0xFF) << 16) + ((m_DataInfoBuffer[anIndex * 8 + 2] & 0xFF) << 8) + (m_DataInfoBuffer[anIndex * 8 + 3] & 0xFF);
 			int type = ((m_DataInfoBuffer[anIndex * 8 + 4] & 0xFF) << 24) + ((m_DataInfoBuffer[anIndex * 8 + 5] & 0xFF) << 16) + ((m_DataInfoBuffer[anIndex * 8 + 6] & 0xFF) << 8) + (m_DataInfoBuffer[anIndex * 8 + 7] & 0xFF);
 			
-			if (type == 3 || type == 2)
+			if (type == UniRPCPacket.m_UNIRPC_STRING || type == UniRPCPacket.m_UNIRPC_CHAR)
 			{
 				CheckDataRange(dataOffset, length);
 				byte[] value = new byte[length];
-				System.Array.Copy((System.Array) m_DataBuffer, dataOffset, (System.Array) value, 0, length);
+				System.Array.Copy(m_DataBuffer, dataOffset, value, 0, length);
 				return value;
 			}
 			else
@@ -537,15 +534,15 @@ namespace PRIRITRO.UODOTNET
 						readLength += Threshold;
 					}
 					
-					int rr = headerLength - readLength;
-					if (rr > 0)
+					int remainder = headerLength - readLength;
+					if (remainder > 0)
 					{
-						tempBuffer = aDataIn.ReadBytes(rr);
-						if (tempBuffer.Length != rr)
+						tempBuffer = aDataIn.ReadBytes(remainder);
+						if (tempBuffer.Length != remainder)
 						{
 							throw new UniRPCPacketException(UniRPCErrorMessage.GetErrorMessage(81009));
 						}
-						for (int aa = readLength; aa < (readLength + rr); aa++)
+						for (int aa = readLength; aa < (readLength + remainder); aa++)
 						{
 							m_DataBufferCompressed[aa] = tempBuffer[aa - readLength];
 						}
@@ -571,9 +568,7 @@ namespace PRIRITRO.UODOTNET
 			}
             catch (Exception Ex)
             {
-                String strMsg = " Error on Socket Receive. ";
-                String strMsg2 = strMsg + Ex.Message;
-                throw new UniRPCPacketException(strMsg2);
+                throw new UniRPCPacketException(" Error on Socket Receive. " + Ex.Message);
             }
 		}
 		
@@ -625,8 +620,8 @@ namespace PRIRITRO.UODOTNET
 			}
 			else
 			{
-				System.Array.Copy((System.Array) m_DataBufferEncrypted, 0, (System.Array) m_DataInfoBuffer, 0, m_CurrentArgumentCount * 8);
-				System.Array.Copy((System.Array) m_DataBufferEncrypted, m_CurrentArgumentCount * 8, (System.Array) m_DataBuffer, 0, m_DataOffset);
+				System.Array.Copy(m_DataBufferEncrypted, 0, m_DataInfoBuffer, 0, m_CurrentArgumentCount * 8);
+				System.Array.Copy(m_DataBufferEncrypted, m_CurrentArgumentCount * 8, m_DataBuffer, 0, m_DataOffset);
 			}
 			WriteHeaderLength(m_CurrentArgumentCount * 8 + m_DataOffset);
 			
@@ -755,10 +750,10 @@ namespace PRIRITRO.UODOTNET
 			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(byteArray.Length, 16)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(byteArray.Length, 8)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(byteArray.Length, 0)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(3, 24)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(3, 16)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(3, 8)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(3, 0)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_STRING, 24)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_STRING, 16)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_STRING, 8)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_STRING, 0)) & 0xFF);
 			
 			/* up the current argument count */
 			m_CurrentArgumentCount++;
@@ -804,10 +799,10 @@ namespace PRIRITRO.UODOTNET
 			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(bArray.Length, 16)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(bArray.Length, 8)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(bArray.Length, 0)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(3, 24)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(3, 16)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(3, 8)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(3, 0)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_STRING, 24)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_STRING, 16)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_STRING, 8)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_STRING, 0)) & 0xFF);
 			
 			/* up the current argument count */
 			m_CurrentArgumentCount++;
@@ -832,7 +827,7 @@ namespace PRIRITRO.UODOTNET
 		private void  IncreaseDataBuffer(int length)
 		{
 			byte[] newBuffer = new byte[m_DataBuffer.Length + ((length / m_UNIRPC_DEFAULT_DATA_SIZE + 1) * m_UNIRPC_DEFAULT_DATA_SIZE)];
-			System.Array.Copy((System.Array) m_DataBuffer, 0, (System.Array) newBuffer, 0, m_DataBuffer.Length);
+			System.Array.Copy(m_DataBuffer, 0, newBuffer, 0, m_DataBuffer.Length);
 			
 			m_DataBuffer = newBuffer;
 		}
@@ -861,16 +856,16 @@ namespace PRIRITRO.UODOTNET
 			{
 				byteArray[i] = (byte) ((aCharArray[i]) & 0xff);
 			}
-			byteArray[aCharArray.Length] = (byte) 0;
+			byteArray[aCharArray.Length] = 0;
 			
 			m_DataInfoBuffer[anIndex * 8] = (byte) ((SupportClass.URShift((byteArray.Length - 1), 24)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift((byteArray.Length - 1), 16)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift((byteArray.Length - 1), 8)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift((byteArray.Length - 1), 0)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(2, 24)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(2, 16)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(2, 8)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(2, 0)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_CHAR, 24)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_CHAR, 16)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_CHAR, 8)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_CHAR, 0)) & 0xFF);
 			
 			/* up the current argument count */
 			m_CurrentArgumentCount++;
@@ -916,10 +911,10 @@ namespace PRIRITRO.UODOTNET
 			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(m_UNIRPC_DOUBLE_LENGTH, 16)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(m_UNIRPC_DOUBLE_LENGTH, 8)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(m_UNIRPC_DOUBLE_LENGTH, 0)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(1, 24)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(1, 16)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(1, 8)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(1, 0)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_DOUBLE, 24)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_DOUBLE, 16)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_DOUBLE, 8)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_DOUBLE, 0)) & 0xFF);
 			
 			/* up the current argument count */
 			m_CurrentArgumentCount++;
@@ -965,10 +960,10 @@ namespace PRIRITRO.UODOTNET
 			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(aDouble.Length, 16)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(aDouble.Length, 8)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(aDouble.Length, 0)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(5, 24)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(5, 16)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(5, 8)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(5, 0)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_DOUBLE_PTR, 24)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_DOUBLE_PTR, 16)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_DOUBLE_PTR, 8)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_DOUBLE_PTR, 0)) & 0xFF);
 			
 			/* up the current argument count */
 			m_CurrentArgumentCount++;
@@ -1016,10 +1011,10 @@ namespace PRIRITRO.UODOTNET
 			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(m_UNIRPC_INT_LENGTH, 16)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(m_UNIRPC_INT_LENGTH, 8)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(m_UNIRPC_INT_LENGTH, 0)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(0, 24)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(0, 16)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(0, 8)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(0, 0)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_INT, 24)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_INT, 16)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_INT, 8)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_INT, 0)) & 0xFF);
 			
 			/* up the current argument count */
 			m_CurrentArgumentCount++;
@@ -1058,10 +1053,10 @@ namespace PRIRITRO.UODOTNET
 			m_DataInfoBuffer[anIndex * 8 + 1] = (byte) ((SupportClass.URShift(anInteger.Length, 16)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 2] = (byte) ((SupportClass.URShift(anInteger.Length, 8)) & 0xFF);
 			m_DataInfoBuffer[anIndex * 8 + 3] = (byte) ((SupportClass.URShift(anInteger.Length, 0)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(4, 24)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(4, 16)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(4, 8)) & 0xFF);
-			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(4, 0)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 4] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_INT_PTR, 24)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 5] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_INT_PTR, 16)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 6] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_INT_PTR, 8)) & 0xFF);
+			m_DataInfoBuffer[anIndex * 8 + 7] = (byte) ((SupportClass.URShift(UniRPCPacket.m_UNIRPC_INT_PTR, 0)) & 0xFF);
 			
 			/* up the current argument count */
 			m_CurrentArgumentCount++;
@@ -1266,21 +1261,21 @@ namespace PRIRITRO.UODOTNET
 						switch (type)
 						{
 							
-							case 0 : 
+							case UniRPCPacket.m_UNIRPC_INT : 
 								{
 									Trace.Write(ReadInteger(i));
 									break;
 								}
 							
 							
-							case 1 : 
+							case UniRPCPacket.m_UNIRPC_DOUBLE : 
 								{
 									Trace.Write(ReadDouble(i));
 									break;
 								}
 							
 							
-							case 2 : 
+							case UniRPCPacket.m_UNIRPC_CHAR : 
 								{
 									String s = new System.String(ReadCharArray(i));
 									Trace.Write(s);
@@ -1288,7 +1283,7 @@ namespace PRIRITRO.UODOTNET
 								}
 							
 							
-							case 4 : 
+							case UniRPCPacket.m_UNIRPC_INT_PTR : 
 								{
 									int[] array = ReadIntegerArray(i);
 									foreach (int j in array)
@@ -1298,7 +1293,7 @@ namespace PRIRITRO.UODOTNET
 									break;
 								}
 							
-							case 5 : 
+							case UniRPCPacket.m_UNIRPC_DOUBLE_PTR : 
 								{
 									double[] array = ReadDoubleArray(i);
 									foreach (double j in array)
@@ -1309,7 +1304,7 @@ namespace PRIRITRO.UODOTNET
 								}
 							
 							
-							case 3 : 
+							case UniRPCPacket.m_UNIRPC_STRING : 
 								{
 									break;
 								}
