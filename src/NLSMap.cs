@@ -163,11 +163,11 @@ namespace PRIRITRO.UODOTNET
             {
                 int commandIOStatus =
                     m_Session.UniCommand.CommandStatus;
-                if (commandIOStatus == 1 ||
-                    commandIOStatus == 2)
+                if (commandIOStatus == UniObjectsTokens.UVS_REPLY ||
+                    commandIOStatus == UniObjectsTokens.UVS_MORE)
                 {
                     String message = UniErrorMessage.GetErrorMessage(
-                        30114);
+                        UniErrorMessage.UVE_COMMAND_IN_EXEC_OR_PREPARED_STATE);
                     UniNLSMapException ae =
                         new UniNLSMapException(message);
                     String message2 = ae.Message + " Source: " + ae.Source +

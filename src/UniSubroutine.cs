@@ -55,7 +55,7 @@ namespace PRIRITRO.UODOTNET
 				// Make sure we are bound to a UniSession
 				if( pSession == null ) {
 					// Handle no session.
-					String errorInfo = UniErrorMessage.GetErrorMessage( 39120 );
+					String errorInfo = UniErrorMessage.GetErrorMessage( UniErrorMessage.UVE_NO_UNISESSION );
 					UniSubroutineException anException = new UniSubroutineException( errorInfo );
 					String errorMessage = (anException.Message + " Source: " + anException.Source +
 						" Method: " + anException.TargetSite );
@@ -116,8 +116,8 @@ namespace PRIRITRO.UODOTNET
 				// Verify that a command is not active.
 				if( m_Session.UniCommand != null ) {
 					int aCmdState = m_Session.UniCommand.CommandStatus;
-					if( ( aCmdState == 1 ) || ( aCmdState == 2 ) ) {
-						String errorInfo = UniErrorMessage.GetErrorMessage( 30114 );
+					if( ( aCmdState == UniObjectsTokens.UVS_REPLY ) || ( aCmdState == UniObjectsTokens.UVS_MORE ) ) {
+						String errorInfo = UniErrorMessage.GetErrorMessage( UniErrorMessage.UVE_COMMAND_IN_EXEC_OR_PREPARED_STATE );
 						UniSubroutineException anException = new UniSubroutineException( errorInfo );
 						String errorMessage = (anException.Message + " Source: " + anException.Source +
 							" Method: " + anException.TargetSite );

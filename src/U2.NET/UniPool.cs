@@ -313,7 +313,7 @@ namespace PRIRITRO.UODOTNET
                     return;
                 }
 
-                if (us.UniCommand != null && us.UniCommand.CommandStatus != 0)
+                if (us.UniCommand != null && us.UniCommand.CommandStatus != UniObjectsTokens.UVS_COMPLETE)
                 {
                     int command_status = us.UniCommand.CommandStatus;
 
@@ -322,10 +322,10 @@ namespace PRIRITRO.UODOTNET
                      * waiting for response (1) or waiting for ended response
                      * (2)
                      */
-                    if (command_status == 1
-                        || command_status == 2)
+                    if (command_status == UniObjectsTokens.UVS_REPLY
+                        || command_status == UniObjectsTokens.UVS_MORE)
                     {
-                        string msgx = UniErrorMessage.GetErrorMessage(30114)
+                        string msgx = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_COMMAND_IN_EXEC_OR_PREPARED_STATE)
                             + " : Command Active";
                         Exception ex = new Exception(msgx);
                         ex.Source = System.Environment.NewLine + "UniPool Class";
@@ -340,7 +340,7 @@ namespace PRIRITRO.UODOTNET
 
                     if (isActive == true)
                     {
-                        string msgx = UniErrorMessage.GetErrorMessage(30114)
+                        string msgx = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_COMMAND_IN_EXEC_OR_PREPARED_STATE)
                             + " : Transaction Active";
                         Exception ex = new Exception(msgx);
                         ex.Source = System.Environment.NewLine + "UniPool Class";

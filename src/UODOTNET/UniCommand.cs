@@ -22,7 +22,7 @@ namespace PRIRITRO.UODOTNET
 		{
 			if (aSession == null)
 			{
-				string err = UniErrorMessage.GetErrorMessage(39120);
+				string err = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_NO_UNISESSION);
 				UniCommandException e = new UniCommandException(err);
 				UniLog(UniTraceLevel.UO_ERROR, e.Message + " Source: " + e.Source + " Method: UniCommand(UniSession aSession)");
 				throw e;

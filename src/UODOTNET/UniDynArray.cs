@@ -51,7 +51,7 @@ namespace PRIRITRO.UODOTNET
 		{
 			if (aSession == null || aSession.UniRPCConnection == null) 
 			{
-				String err = UniErrorMessage.GetErrorMessage(39120);
+				String err = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_NO_UNISESSION);
 
 				UniDynArrayException myException = new UniDynArrayException(err);
 
@@ -2454,7 +2454,7 @@ namespace PRIRITRO.UODOTNET
 			if ((aMarkChar < 0) || (aMarkChar > 5)) 
 			{
 				String err = "Mark Character  must be between IM-SQLNULL";
-				err += UniErrorMessage.GetErrorMessage(14022);
+				err += UniErrorMessage.GetErrorMessage(UniErrorCodes.UVE_VALUE_IS_OUT_OF_RANGE);
 
 				UniSessionException myException = new UniSessionException(err);
 
@@ -2473,7 +2473,7 @@ namespace PRIRITRO.UODOTNET
 		{
 			if (aSession == null || aSession.UniRPCConnection == null)
 			{
-				String err = UniErrorMessage.GetErrorMessage(39120);
+				String err = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_NO_UNISESSION);
 
 				UniDynArrayException myException = new UniDynArrayException(err);
 

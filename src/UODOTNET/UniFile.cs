@@ -54,7 +54,7 @@ namespace PRIRITRO.UODOTNET
 
                 if (pSession == null || pSession.UniRPCConnection == null)
                 {
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(39120);
+                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_NO_UNISESSION);
                     UniFileException e = new UniFileException(errMsg_Renamed);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: UniFile(UniSession pSession, string pFileName, int pOption)";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2462,7 +2462,7 @@ namespace PRIRITRO.UODOTNET
                     String errMsg_Renamed = "Blocking strategy must be either " +
                         "UniObjectsTokens.UVT_WAIT_LOCKED(1) or " +
                         "UniObjectsTokens.UVT_RETURN_LOCKED(2)" +
-                        UniErrorMessage.GetErrorMessage(14022);
+                        UniErrorMessage.GetErrorMessage(UniErrorCodes.UVE_VALUE_IS_OUT_OF_RANGE);
                     UniFileException e = new UniFileException(errMsg_Renamed);
                     String fullMessage = e.Message + " Source: " + e.Source + " Property: int "  +
                         " UniFileBlockingStrategy";
@@ -2498,7 +2498,7 @@ namespace PRIRITRO.UODOTNET
                         "UniObjectsTokens.UVT_NO_LOCKS(0), " +
                         "UniObjectsTokens.UVT_EXCLUSIVE_UPDATE(1) or" +
                         " UniObjectsTokens.UVT_SHARED_READ(2)" +
-                        UniErrorMessage.GetErrorMessage(14022);
+                        UniErrorMessage.GetErrorMessage(UniErrorCodes.UVE_VALUE_IS_OUT_OF_RANGE);
                     UniFileException e = new UniFileException(errMsg_Renamed);
                     String fullMessage = e.Message + " Source: " + e.Source + " Property: int "  +
                         " UniFileLockStrategy";
@@ -2542,7 +2542,7 @@ namespace PRIRITRO.UODOTNET
                     String errMsg_Renamed = "UniFile.setReleaseStrategy() failed:  " +
                         "Strategy eitherWRITE_RELEASE (1), READ_RELEASE (2), " +
                         "EXPLICIT_RELEASE (4) or CHANGE_RELEASE (8)" +
-                        UniErrorMessage.GetErrorMessage(14022);
+                        UniErrorMessage.GetErrorMessage(UniErrorCodes.UVE_VALUE_IS_OUT_OF_RANGE);
                     UniFileException e = new UniFileException(errMsg_Renamed);
                     String fullMessage = e.Message + " Source: " + e.Source + " Property: int "  +
                         " UniFileReleaseStrategy";
@@ -2766,7 +2766,7 @@ namespace PRIRITRO.UODOTNET
                 int status = m_Session.UniCommand.CommandStatus;
                 if (status == RPCTokens.UVT_STATUS_ACTIVE || status == RPCTokens.UVT_STATUS_PAUSED)
                 {
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(30114);
+                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_COMMAND_IN_EXEC_OR_PREPARED_STATE);
                     UniFileException e = new UniFileException(errMsg_Renamed);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: void CheckEntryConditions( bool shouldThrow, bool checkForRecord )";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);

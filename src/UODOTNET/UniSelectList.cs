@@ -19,7 +19,7 @@ namespace PRIRITRO.UODOTNET
                 UniLog(UniTraceLevel.UO_INFO, "Enter UniSelectList::UniSelectList(UniSession pSession, int pSelectListNumber)");
                 if (pSession == null)
                 {
-                    string errMsg = UniErrorMessage.GetErrorMessage(39120);
+                    string errMsg = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_NO_UNISESSION);
                     UniSelectListException ex = new UniSelectListException(errMsg);
                     string str = ex.Message + " Source: " + ex.Source + " Method: " + ex.TargetSite;
                     UniLog(UniTraceLevel.UO_ERROR, str);
@@ -27,7 +27,7 @@ namespace PRIRITRO.UODOTNET
                 }
                 if ((pSelectListNumber < 0) || (pSelectListNumber > 10))
                 {
-                    string errMsg = "Select List Number must be between 0 and 10" + UniErrorMessage.GetErrorMessage(14022);
+                    string errMsg = "Select List Number must be between 0 and 10" + UniErrorMessage.GetErrorMessage(UniErrorCodes.UVE_VALUE_IS_OUT_OF_RANGE);
                     UniSelectListException ex = new UniSelectListException(errMsg);
                     string str = ex.Message + " Source: " + ex.Source + " Method: " + ex.TargetSite;
                     UniLog(UniTraceLevel.UO_ERROR, str);
@@ -391,7 +391,7 @@ namespace PRIRITRO.UODOTNET
                     sCmd.Command = sCmdExec;
                     UniLog(UniTraceLevel.UO_INFO, "Enter UniSelectList::SaveList( string aListName )" + sCmdExec);
                     sCmd.Execute();
-                    if (sCmd.CommandStatus != 0)
+                    if (sCmd.CommandStatus != UniObjectsTokens.UVS_COMPLETE)
                     {
                         sCmd.Reply(string.Empty);
                     }
@@ -573,9 +573,9 @@ namespace PRIRITRO.UODOTNET
             if (m_Session.UniCommand != null)
             {
                 int theStatus = m_Session.UniCommand.CommandStatus;
-                if ((theStatus == 1) || (theStatus == 2))
+                if ((theStatus == UniObjectsTokens.UVS_REPLY) || (theStatus == UniObjectsTokens.UVS_MORE))
                 {
-                    string errMsg = UniErrorMessage.GetErrorMessage(30114);
+                    string errMsg = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_COMMAND_IN_EXEC_OR_PREPARED_STATE);
                     UniSelectListException ex = new UniSelectListException(errMsg);
                     string str = ex.Message + " Source: " + ex.Source + " Method: " + ex.TargetSite;
                     UniLog(UniTraceLevel.UO_ERROR, str);
