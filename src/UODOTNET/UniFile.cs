@@ -54,8 +54,8 @@ namespace PRIRITRO.UODOTNET
 
                 if (pSession == null || pSession.UniRPCConnection == null)
                 {
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_NO_UNISESSION);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    String errMsg = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_NO_UNISESSION);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: UniFile(UniSession pSession, string pFileName, int pOption)";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                     throw e;
@@ -63,8 +63,8 @@ namespace PRIRITRO.UODOTNET
 
                 if (pFileName == null || pFileName.Length == 0)
                 {
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(30112);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    String errMsg = UniErrorMessage.GetErrorMessage(30112);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: UniFile(UniSession pSession, string pFileName, int pOption)";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                     throw e;
@@ -117,8 +117,8 @@ namespace PRIRITRO.UODOTNET
                     m_UniFileReturnCode = inPacket.UniRPCPMessage.ReadInteger(0);
                     if (m_UniFileReturnCode != RPCTokens.RPC_FILE_CLEAR_OK)
                     {
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void ClearFile()";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -169,8 +169,8 @@ namespace PRIRITRO.UODOTNET
                     m_IsFileOpen = false;
                     if (m_UniFileReturnCode != RPCTokens.RPC_FILE_CLOSE_OK)
                     {
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void Close()";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -226,8 +226,8 @@ namespace PRIRITRO.UODOTNET
                         m_UniFileStatus = inPacket.UniRPCPMessage.ReadInteger(1);
 
                         //the delete failed
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void DeleteRecord()";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -286,8 +286,8 @@ namespace PRIRITRO.UODOTNET
                     inPacket.UniRPCPMessage.ReadByteArray(2);
                     if (m_UniFileReturnCode != RPCTokens.RPC_RECORD_DELETED && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
                     {
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void " + "DeleteRecord( UniDataSet aDataSet )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -364,8 +364,8 @@ namespace PRIRITRO.UODOTNET
                     }
                     else
                     {
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source +
                             " Method: UniDynArray GetAkInfo( string  akNameObj )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -421,8 +421,8 @@ namespace PRIRITRO.UODOTNET
                     }
                     else
                     {
-                        String errMsg_Renamed_2 = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed_2);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void Open()";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -482,8 +482,8 @@ namespace PRIRITRO.UODOTNET
                         return true;
                     }
 
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: bool IsRecordLocked()";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                     throw e;
@@ -557,8 +557,8 @@ namespace PRIRITRO.UODOTNET
                         UniLog(UniTraceLevel.UO_INFO, "Exit UniFile::iType( string  aRecordID, string  aITypeID )");
                         return ret_val;
                     }
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: string " + " iType( string  aRecordID, string  aITypeID )";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                     throw e;
@@ -607,8 +607,8 @@ namespace PRIRITRO.UODOTNET
                         m_UniFileStatus = inPacket.UniRPCPMessage.ReadInteger(1);
 
                         //the file must already be locked.
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source +
                             " Method: void LockFile()";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -677,8 +677,8 @@ namespace PRIRITRO.UODOTNET
                         m_UniFileStatus = inPacket.UniRPCPMessage.ReadInteger(1);
 
                         //the lock failed
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void" + " LockRecord( int aLockFlag )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -758,8 +758,8 @@ namespace PRIRITRO.UODOTNET
                 if (m_UniFileReturnCode != RPCTokens.RPC_RECORD_LOCKED && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
                 {
                     //the lock failed
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: void LockRecord(" + " UniDataSet aDataSet, int aLockFlag )";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                     throw e;
@@ -848,8 +848,8 @@ namespace PRIRITRO.UODOTNET
                                 throw e1;
 
                             default:
-                                String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                                UniFileException e = new UniFileException(errMsg_Renamed);
+                                String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                                UniFileException e = new UniFileException(errMsg);
                                 String fullMessage = e.Message + " Source: " + e.Source + " Method: UniDynArray \tRead()";
                                 UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                                 throw e;
@@ -974,8 +974,8 @@ namespace PRIRITRO.UODOTNET
                                 throw e1;
 
                             default:
-                                String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                                UniFileException e = new UniFileException(errMsg_Renamed);
+                                String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                                UniFileException e = new UniFileException(errMsg);
                                 String fullMessage = e.Message + " Source: " + e.Source + " Method: UniDynArray ReadField(" + " string  aRecordID, int aFieldNumber )";
                                 UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                                 throw e;
@@ -1053,8 +1053,8 @@ namespace PRIRITRO.UODOTNET
                     byte[] recordByteArray = inPacket.UniRPCPMessage.ReadByteArray(3);
                     if (m_UniFileReturnCode != RPCTokens.RPC_FILE_READ_OK)
                     {
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: UniDataSet ReadField(" + " string[] aRecordIDSet,  int aFieldNumberSet )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -1258,8 +1258,8 @@ namespace PRIRITRO.UODOTNET
 
                     if (m_UniFileReturnCode != RPCTokens.RPC_FILE_READ_OK)
                     {
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: UniDataSet ReadNamedField(" + " string[]  aRecordIDSet, string aFieldNameSet )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -1375,8 +1375,8 @@ namespace PRIRITRO.UODOTNET
 
                     if (m_UniFileReturnCode != RPCTokens.RPC_FILE_READ_OK)
                     {
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: UniDataSet ReadNamedField(" + " string[]  aRecordIDSet, string aFieldNameSet )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -1489,8 +1489,8 @@ namespace PRIRITRO.UODOTNET
                     }
                     if (m_UniFileReturnCode != RPCTokens.RPC_FILE_READ_OK && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
                     {
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: UniDataSet Read(" + " string[] aRecordIDSet)";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                         throw e;
@@ -1554,8 +1554,8 @@ namespace PRIRITRO.UODOTNET
                         m_UniFileStatus = inPacket.UniRPCPMessage.ReadInteger(1);
 
                         //the file must already be locked exclusively.
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source +
                             " Method: void UnlockFile()";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -1646,8 +1646,8 @@ namespace PRIRITRO.UODOTNET
                         && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
                     {
                         //the unlock failed
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void UnlockRecord(" +
                             " UniDataSet aDataSet )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -1702,8 +1702,8 @@ namespace PRIRITRO.UODOTNET
                         m_UniFileStatus = inPacket.UniRPCPMessage.ReadInteger(1);
 
                         //the write failed
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void" +
                             "\tWrite()";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -1793,8 +1793,8 @@ namespace PRIRITRO.UODOTNET
                         m_UniFileStatus = inPacket.UniRPCPMessage.ReadInteger(1);
 
                         //the write failed
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void"
                             + "\tWriteField( int uniFieldNumber )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2064,8 +2064,8 @@ namespace PRIRITRO.UODOTNET
                         && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
                     {
                         //the write failed
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void" +
                             " WriteField( UniDataSet aDataSet, int uniFieldNumber )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2181,8 +2181,8 @@ namespace PRIRITRO.UODOTNET
                         && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
                     {
                         //the write failed
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void" +
                             " Write( UniDataSet aDataSet )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2246,8 +2246,8 @@ namespace PRIRITRO.UODOTNET
                         && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
                     {
                         //the write failed
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void" +
                             " WriteNamedField( UniDataSet aDataSet, string aFieldName )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2312,8 +2312,8 @@ namespace PRIRITRO.UODOTNET
                         && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
                     {
                         //the write failed
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void" +
                             " WriteNamedField( UniDataSet aDataSet, string aFieldName )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2420,8 +2420,8 @@ namespace PRIRITRO.UODOTNET
                     m_UniFileReturnCode = inPacket.UniRPCPMessage.ReadInteger(0);
                     if (m_UniFileReturnCode != RPCTokens.RPC_RECORD_UNLOCKED)
                     {
-                        String errMsg_Renamed = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                        UniFileException e = new UniFileException(errMsg_Renamed);
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
                         String fullMessage = e.Message + " Source: " + e.Source + " Method: void"
                             + " ReleaseLock( string  aRecordID, int aClearFlag )";
                         UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2459,11 +2459,11 @@ namespace PRIRITRO.UODOTNET
             {
                 if (value < RPCTokens.UVT_WAIT_LOCKED || value > RPCTokens.UVT_RETURN_LOCKED)
                 {
-                    String errMsg_Renamed = "Blocking strategy must be either " +
+                    String errMsg = "Blocking strategy must be either " +
                         "UniObjectsTokens.UVT_WAIT_LOCKED(1) or " +
                         "UniObjectsTokens.UVT_RETURN_LOCKED(2)" +
                         UniErrorMessage.GetErrorMessage(UniErrorCodes.UVE_VALUE_IS_OUT_OF_RANGE);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Property: int "  +
                         " UniFileBlockingStrategy";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2494,12 +2494,12 @@ namespace PRIRITRO.UODOTNET
             {
                 if (value < RPCTokens.UVT_NO_LOCKS || value > RPCTokens.UVT_SHARED_READ)
                 {
-                    String errMsg_Renamed = "Locking strategy must be either " +
+                    String errMsg = "Locking strategy must be either " +
                         "UniObjectsTokens.UVT_NO_LOCKS(0), " +
                         "UniObjectsTokens.UVT_EXCLUSIVE_UPDATE(1) or" +
                         " UniObjectsTokens.UVT_SHARED_READ(2)" +
                         UniErrorMessage.GetErrorMessage(UniErrorCodes.UVE_VALUE_IS_OUT_OF_RANGE);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Property: int "  +
                         " UniFileLockStrategy";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2539,11 +2539,11 @@ namespace PRIRITRO.UODOTNET
             {
                 if (value < RPCTokens.UVT_NO_RELEASES || value > (RPCTokens.UVT_WRITE_RELEASE + RPCTokens.UVT_READ_RELEASE + RPCTokens.UVT_EXPLICIT_RELEASE + RPCTokens.UVT_CHANGE_RELEASE))
                 {
-                    String errMsg_Renamed = "UniFile.setReleaseStrategy() failed:  " +
+                    String errMsg = "UniFile.setReleaseStrategy() failed:  " +
                         "Strategy eitherWRITE_RELEASE (1), READ_RELEASE (2), " +
                         "EXPLICIT_RELEASE (4) or CHANGE_RELEASE (8)" +
                         UniErrorMessage.GetErrorMessage(UniErrorCodes.UVE_VALUE_IS_OUT_OF_RANGE);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Property: int "  +
                         " UniFileReleaseStrategy";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
@@ -2753,8 +2753,8 @@ namespace PRIRITRO.UODOTNET
                 if (shouldThrow)
                 {
                     m_UniFileStatus = RPCTokens.UVT_ERROR;
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(45000);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    String errMsg = UniErrorMessage.GetErrorMessage(45000);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: void CheckEntryConditions( bool shouldThrow, bool checkForRecord )";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                     throw e;
@@ -2766,8 +2766,8 @@ namespace PRIRITRO.UODOTNET
                 int status = m_Session.UniCommand.CommandStatus;
                 if (status == RPCTokens.UVT_STATUS_ACTIVE || status == RPCTokens.UVT_STATUS_PAUSED)
                 {
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_COMMAND_IN_EXEC_OR_PREPARED_STATE);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    String errMsg = UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_COMMAND_IN_EXEC_OR_PREPARED_STATE);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: void CheckEntryConditions( bool shouldThrow, bool checkForRecord )";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                     throw e;
@@ -2778,8 +2778,8 @@ namespace PRIRITRO.UODOTNET
             {
                 if (m_UniRecordID == null || m_UniRecordID.Length == 0)
                 {
-                    String errMsg_Renamed = UniErrorMessage.GetErrorMessage(45002);
-                    UniFileException e = new UniFileException(errMsg_Renamed);
+                    String errMsg = UniErrorMessage.GetErrorMessage(45002);
+                    UniFileException e = new UniFileException(errMsg);
                     String fullMessage = e.Message + " Source: " + e.Source + " Method: void CheckEntryConditions( bool shouldThrow, bool checkForRecord )";
                     UniLog(UniTraceLevel.UO_ERROR, fullMessage);
                     throw e;
