@@ -2200,15 +2200,15 @@ namespace PRIRITRO.UODOTNET
 		private void ConstructDynArray(byte[] itemArray)
 		{
 			ArrayList fieldVector, valueVector;
-			byte[] fm, svm, vm;
+			byte[] fm, vm, sm;
 
 			int fm_len = -1;
 			int start_fm = 0;
 			int nextfm = 0;
-			int start_svm = 0;
-			int nextsvm = 0;
-			int start_vm_1 = 0;
-			int nextvm_1 = 0;
+			int start_vm = 0;
+			int nextvm = 0;
+			int start_sm = 0;
+			int nextsm = 0;
 
 			this.m_DynArray = new ArrayList();
 
@@ -2257,8 +2257,8 @@ namespace PRIRITRO.UODOTNET
 					Array.Copy(itemArray, start_fm, fm, 0, dynByteSize);
 				}
 
-				start_svm = 0;
-				while (start_svm != -1)
+				start_vm = 0;
+				while (start_vm != -1)
 				{
 					valueVector = new ArrayList();
 					fieldVector.Add(valueVector);
@@ -2267,77 +2267,77 @@ namespace PRIRITRO.UODOTNET
                     {
                         if(m_Session.IsActive)
                         {
-                            nextsvm = IndexOf(fm, m_Session.GetMarkBytes(2), start_svm);
+                            nextvm = IndexOf(fm, m_Session.GetMarkBytes(2), start_vm);
                         }
                         else
                         {
-                            nextsvm = IndexOf(fm, GetMarkBytes(2), start_svm);
+                            nextvm = IndexOf(fm, GetMarkBytes(2), start_vm);
                         }
                     }
                     else
                     {
-                        nextsvm = IndexOf(fm, GetMarkBytes(2), start_svm);
+                        nextvm = IndexOf(fm, GetMarkBytes(2), start_vm);
                     }
 
-					if (nextsvm != -1)
+					if (nextvm != -1)
 					{
-						int dynByteSize = nextsvm - start_svm;
-						svm = new byte[dynByteSize];
-						Array.Copy(fm, start_svm, svm, 0, dynByteSize);
+						int dynByteSize = nextvm - start_vm;
+						vm = new byte[dynByteSize];
+						Array.Copy(fm, start_vm, vm, 0, dynByteSize);
 					}
 					else
 					{
-						int dynByteSize = fm.Length - start_svm;
-						svm = new byte[dynByteSize];
-						Array.Copy(fm, start_svm, svm, 0, dynByteSize);
+						int dynByteSize = fm.Length - start_vm;
+						vm = new byte[dynByteSize];
+						Array.Copy(fm, start_vm, vm, 0, dynByteSize);
 					}
-					start_vm_1 = 0;
+					start_sm = 0;
 					
-					while (start_vm_1 != -1)
+					while (start_sm != -1)
 					{
 						if(m_Session!=null)
                         {
                             if(m_Session.IsActive)
                             {
-                                nextvm_1 = IndexOf(svm, m_Session.GetMarkBytes(3), start_vm_1);
+                                nextsm = IndexOf(vm, m_Session.GetMarkBytes(3), start_sm);
                             }
                             else
                             {
-                                nextvm_1 = IndexOf(svm, GetMarkBytes(3), start_vm_1);
+                                nextsm = IndexOf(vm, GetMarkBytes(3), start_sm);
                             }
                         }
                         else
                         {
-                            nextvm_1 = IndexOf(svm, GetMarkBytes(3), start_vm_1);
+                            nextsm = IndexOf(vm, GetMarkBytes(3), start_sm);
                         }
 
-						if (nextvm_1 != -1)
+						if (nextsm != -1)
 						{
-							int dynByteSize = nextvm_1 - start_vm_1;
-							vm = new byte[dynByteSize];
-							Array.Copy(svm, start_vm_1, vm, 0, dynByteSize);
+							int dynByteSize = nextsm - start_sm;
+							sm = new byte[dynByteSize];
+							Array.Copy(vm, start_sm, sm, 0, dynByteSize);
 						}
 
 						else
 						{
-							int dynByteSize = svm.Length - start_vm_1;
-							vm = new byte[dynByteSize];
-							Array.Copy(svm, start_vm_1, vm, 0, dynByteSize);
+							int dynByteSize = vm.Length - start_sm;
+							sm = new byte[dynByteSize];
+							Array.Copy(vm, start_sm, sm, 0, dynByteSize);
 						}
-						valueVector.Add(vm);
+						valueVector.Add(sm);
 
-						if (nextvm_1 != -1)
+						if (nextsm != -1)
 						{
-							nextvm_1 = nextvm_1 + fm_len;
+							nextsm = nextsm + fm_len;
 						}
-						start_vm_1 = nextvm_1;
+						start_sm = nextsm;
 					}
 
-					if (nextsvm != -1)
+					if (nextvm != -1)
 					{
-						nextsvm = nextsvm + fm_len;
+						nextvm = nextvm + fm_len;
 					}
-					start_svm = nextsvm;
+					start_vm = nextvm;
 				}
 
 				if (nextfm != -1) nextfm = nextfm + fm_len;
