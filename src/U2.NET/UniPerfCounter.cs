@@ -16,12 +16,12 @@ namespace PRIRITRO.UODOTNET
         
         private PerformanceCounter	m_AverageWaitTime = null;
         private PerformanceCounter	m_AverageWaitTimeBase = null;
-        private CounterCreationData m_Counter1 = null;
-        private CounterCreationData m_Counter2 = null;
-        private CounterCreationData m_Counter3 = null;
+        private CounterCreationData m_PooledConnectionsData = null;
+        private CounterCreationData m_ConnectionPoolsData = null;
+        private CounterCreationData m_FailedConnectsData = null;
 
-        private CounterCreationData m_Counter4 = null;
-        private CounterCreationData m_Counter5 = null;
+        private CounterCreationData m_AverageWaitTimeData = null;
+        private CounterCreationData m_AverageWaitTimeBaseData = null;
         private CounterCreationDataCollection m_CounterDatas = null;
 
         //^
@@ -43,36 +43,36 @@ namespace PRIRITRO.UODOTNET
 			{
 			m_CounterDatas = new CounterCreationDataCollection();
 
-			m_Counter1 = new CounterCreationData();
-			m_Counter1.CounterName = "Current # pooled connections";
-			m_Counter1.CounterHelp = "help string 1";
-			m_Counter1.CounterType = PerformanceCounterType.NumberOfItems64;
+			m_PooledConnectionsData = new CounterCreationData();
+			m_PooledConnectionsData.CounterName = "Current # pooled connections";
+			m_PooledConnectionsData.CounterHelp = "help string 1";
+			m_PooledConnectionsData.CounterType = PerformanceCounterType.NumberOfItems64;
 
-			m_Counter2 = new CounterCreationData();
-			m_Counter2.CounterName = "Current # connection pools";
-			m_Counter2.CounterHelp = "help string 2";
-			m_Counter2.CounterType = PerformanceCounterType.NumberOfItems64;
+			m_ConnectionPoolsData = new CounterCreationData();
+			m_ConnectionPoolsData.CounterName = "Current # connection pools";
+			m_ConnectionPoolsData.CounterHelp = "help string 2";
+			m_ConnectionPoolsData.CounterType = PerformanceCounterType.NumberOfItems64;
 
-			m_Counter3 = new CounterCreationData();
-			m_Counter3.CounterName = "Total # failed connects";
-			m_Counter3.CounterHelp = "help string 3";
-			m_Counter3.CounterType = PerformanceCounterType.NumberOfItems64;
+			m_FailedConnectsData = new CounterCreationData();
+			m_FailedConnectsData.CounterName = "Total # failed connects";
+			m_FailedConnectsData.CounterHelp = "help string 3";
+			m_FailedConnectsData.CounterType = PerformanceCounterType.NumberOfItems64;
 
-			m_Counter4 = new CounterCreationData();
-			m_Counter4.CounterName = "Average Wait Time";
-			m_Counter4.CounterHelp = "help string 4";
-			m_Counter4.CounterType = PerformanceCounterType.AverageTimer32;
+			m_AverageWaitTimeData = new CounterCreationData();
+			m_AverageWaitTimeData.CounterName = "Average Wait Time";
+			m_AverageWaitTimeData.CounterHelp = "help string 4";
+			m_AverageWaitTimeData.CounterType = PerformanceCounterType.AverageTimer32;
 
-			m_Counter5 = new CounterCreationData();
-			m_Counter5.CounterName = "Average Wait Time Base";
-			m_Counter5.CounterHelp = "help string 5";
-			m_Counter5.CounterType = PerformanceCounterType.AverageBase;
+			m_AverageWaitTimeBaseData = new CounterCreationData();
+			m_AverageWaitTimeBaseData.CounterName = "Average Wait Time Base";
+			m_AverageWaitTimeBaseData.CounterHelp = "help string 5";
+			m_AverageWaitTimeBaseData.CounterType = PerformanceCounterType.AverageBase;
 
-			m_CounterDatas.Add(m_Counter1);
-			m_CounterDatas.Add(m_Counter2);
-			m_CounterDatas.Add(m_Counter3);
-			m_CounterDatas.Add(m_Counter4);
-			m_CounterDatas.Add(m_Counter5);
+			m_CounterDatas.Add(m_PooledConnectionsData);
+			m_CounterDatas.Add(m_ConnectionPoolsData);
+			m_CounterDatas.Add(m_FailedConnectsData);
+			m_CounterDatas.Add(m_AverageWaitTimeData);
+			m_CounterDatas.Add(m_AverageWaitTimeBaseData);
 
 			PerformanceCounterCategory.Create("UODOTNET Category", "UODOTNET help", m_CounterDatas);
 			}

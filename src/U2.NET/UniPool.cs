@@ -57,7 +57,7 @@ namespace PRIRITRO.UODOTNET
         {
             lock (this)
             {
-                int sslcount = 0;
+                int sessionCount = 0;
 
                 UniRoot.UniLog(UniRoot.UniTraceLevel.UO_INFO, "Enter UniPool::UniPool()");
 
@@ -80,10 +80,10 @@ namespace PRIRITRO.UODOTNET
                     m_AvailableConnections = new LinkedList<UniSession>();
                     m_BusyConnections = new ArrayList();
 
-                    sslcount = 0;
+                    sessionCount = 0;
                     try
                     {
-                        for (sslcount = 0; sslcount < m_MinPoolSize; sslcount++)
+                        for (sessionCount = 0; sessionCount < m_MinPoolSize; sessionCount++)
                         {
                             m_AvailableConnections.AddFirst(MakeNewConnection(sslmode, clientcertificate));
                         }
@@ -94,7 +94,7 @@ namespace PRIRITRO.UODOTNET
                         {
                             us.Disconnect();
                         }
-                        if (sslcount > 0 && sslcount < m_MinPoolSize)
+                        if (sessionCount > 0 && sessionCount < m_MinPoolSize)
                         {
                             string msg = UniErrorMessage.GetErrorMessage(93);
                             Exception ex = new Exception(msg);
@@ -159,7 +159,7 @@ namespace PRIRITRO.UODOTNET
             lock (this)
             {
                 //UODOTNET: Adding a message to be thrown
-                string y = null;
+                string failureReason = null;
                 UniRoot.UniLog(UniRoot.UniTraceLevel.UO_INFO, "Enter UniPool::FindSession()");
                 UniSession result = null;
 
@@ -172,7 +172,6 @@ namespace PRIRITRO.UODOTNET
                     UniRoot.UniLog(UniRoot.UniTraceLevel.UO_INFO, "UniPool::FindSession()AvailableConnections is "
                         + m_AvailableConnections.Count);
                     result = m_AvailableConnections.Last.Value;
-                    int size = m_AvailableConnections.Count;
                     m_AvailableConnections.RemoveLast();
 
                     if (result.UniRPCConnection.IsServerAlive == true)
@@ -212,7 +211,7 @@ namespace PRIRITRO.UODOTNET
                         {
                             m_RetryNewInTimes = m_NextRetryNewInTimes;
                             m_NextRetryNewInTimes = m_NextRetryNewInTimes * 2;
-                            y = e.Message;
+                            failureReason = e.Message;
                             UniRoot.UniLog(UniRoot.UniTraceLevel.UO_INFO, "UniPool::FindSession():MakeNewConnection() failed due to "
                                 + e.Message);
                         }
@@ -257,8 +256,8 @@ namespace PRIRITRO.UODOTNET
                     /*UODOTNET: The possible reason for the exception is also added , if available*/
 
                     string msg = UniErrorMessage.GetErrorMessage(81015);
-                    if (y != null)
-                        msg = msg + "\r\nPossible reason:" + y;
+                    if (failureReason != null)
+                        msg = msg + "\r\nPossible reason:" + failureReason;
 
                     Exception ex = new Exception(msg);
                     ex.Source = System.Environment.NewLine + "UniPool Class";

@@ -5,7 +5,7 @@ namespace PRIRITRO.UODOTNET
 {
     internal class UniRPCSocket: Socket
     {
-        protected internal UniRPCSocket(AddressFamily a, SocketType b, ProtocolType p) : base(a, b, p)
+        protected internal UniRPCSocket(AddressFamily addressFamily, SocketType socketType, ProtocolType protocolType) : base(addressFamily, socketType, protocolType)
         {
         }
     }
