@@ -74,8 +74,8 @@ namespace PRIRITRO.UODOTNET{
 				uniSub.SetArg(1, option);
 				uniSub.Call();
 			}
-			catch(UniSubroutineException lue){
-				string errorMsg = lue.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
+			catch(UniSubroutineException e){
+				string errorMsg = e.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
 				UniRoot.UniLog(UniTraceLevel.UO_ERROR,errorMsg);
 				throw new UniXMLException(errorMsg);
 			}
@@ -142,8 +142,8 @@ namespace PRIRITRO.UODOTNET{
 				uniSub.SetArg(1, options);
 				uniSub.Call();
 			}
-			catch(UniSubroutineException lue){
-				string errorMsg = lue.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
+			catch(UniSubroutineException e){
+				string errorMsg = e.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
 				UniRoot.UniLog(UniTraceLevel.UO_ERROR,errorMsg);
 				throw new UniXMLException(errorMsg);
 			}
@@ -238,8 +238,8 @@ namespace PRIRITRO.UODOTNET{
 				uniSub.SetArg(1, option);
 				uniSub.Call();
 			}
-			catch(UniSubroutineException lue){
-				string errorMsg = lue.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
+			catch(UniSubroutineException e){
+				string errorMsg = e.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
 				UniRoot.UniLog(UniTraceLevel.UO_ERROR,errorMsg);
 				throw new UniXMLException(errorMsg);
 			}
@@ -291,8 +291,8 @@ namespace PRIRITRO.UODOTNET{
 				uniSub.SetArg(2, "1");
 				uniSub.Call();
 			}
-			catch(UniSubroutineException lue){
-				string errorMsg = lue.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
+			catch(UniSubroutineException e){
+				string errorMsg = e.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
 				UniRoot.UniLog(UniTraceLevel.UO_ERROR,errorMsg);
 				throw new UniXMLException(errorMsg);
 			}
@@ -335,8 +335,8 @@ namespace PRIRITRO.UODOTNET{
 				uniSub.SetArg(2, "0");
 				uniSub.Call();
 			}
-			catch(UniSubroutineException lue){
-				string errorMsg = lue.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
+			catch(UniSubroutineException e){
+				string errorMsg = e.Message + UniErrorMessage.GetErrorMessage(UniErrorMessage.UVE_XMLSUBCALLERROR);
 				UniRoot.UniLog(UniTraceLevel.UO_ERROR,errorMsg);
 				throw new UniXMLException(errorMsg);
 			}
