@@ -15,7 +15,7 @@ namespace PRIRITRO.UODOTNET
 	/// </summary>
 	internal class UniRPCConnection : UniRPC
 	{
-		private const int m_DEFAULT_PORT = 31438;
+		internal const int m_DEFAULT_PORT = 31438;
 		private const int m_TRANSPORT_TCP = 1;
 
 		private UniRPCSocket m_Socket;

@@ -23,7 +23,7 @@ namespace PRIRITRO.UODOTNET
         private string m_Password = "";
         private string m_Server = "";
         private string m_Account = "";
-        private int m_PortNumber = 31438;
+        private int m_PortNumber = UniRPCConnection.m_DEFAULT_PORT;
         private int m_MinPoolSize = 0;
         private int m_MaxPoolSize = 0;
         private LinkedList<UniSession> m_AvailableConnections = null;

@@ -2451,7 +2451,7 @@ namespace PRIRITRO.UODOTNET
 		   
 		internal char GetMarkCharacter(int aMarkChar) 
 		{
-			if ((aMarkChar < 0) || (aMarkChar > 5)) 
+			if ((aMarkChar < (int)UniTokens.UVMVK_MARKID.UVMVK_IM) || (aMarkChar > (int)UniTokens.UVMVK_MARKID.UVMVK_SQLNULL)) 
 			{
 				String err = "Mark Character  must be between IM-SQLNULL";
 				err += UniErrorMessage.GetErrorMessage(UniErrorCodes.UVE_VALUE_IS_OUT_OF_RANGE);

@@ -121,7 +121,7 @@ namespace PRIRITRO.UODOTNET
 		/// <summary>Opens a session on the default UniRPC port.</summary>
 		public static UniSession OpenSession(string pHostName, string pUserID, string pPassword, string pAccount)
 		{
-			return OpenSession(pHostName, 31438, pUserID, pPassword, pAccount);
+			return OpenSession(pHostName, UniRPCConnection.m_DEFAULT_PORT, pUserID, pPassword, pAccount);
 		}
 
 		/// <summary>Opens a session with the default service.</summary>

@@ -75,7 +75,7 @@ namespace PRIRITRO.UODOTNET
 		private int m_UniStatus = 0;
 		private Encoding m_Encoding = Encoding.Default;
         private string m_Service = "defcs";
-        private int m_MaxOpenFiles = 32;
+        private int m_MaxOpenFiles = UniObjectsTokens.MAX_OPEN_FILES;
         private static List<string> m_ConnectedIPAddress = new List<string>();
         private string m_ClientIPAddress = string.Empty;
 
@@ -950,7 +950,7 @@ namespace PRIRITRO.UODOTNET
         public byte[] GetDelimitedByteArrayRecordID(string[] pRecordID, int pDelimeter)
         {
             byte[] delimeter = GetMarkBytes(pDelimeter );
-            byte[] returnString = null;
+            byte[] returnBytes = null;
             ArrayList arrayList = new ArrayList();
             StringCollection strCol = new StringCollection();
             strCol.AddRange(pRecordID);
@@ -963,9 +963,9 @@ namespace PRIRITRO.UODOTNET
                 arrayList.AddRange(delimeter);
             }
 
-            returnString = new byte[arrayList.Count - delimeter.Length];
-            arrayList.CopyTo(0, returnString, 0, arrayList.Count - delimeter.Length);
-            return returnString;
+            returnBytes = new byte[arrayList.Count - delimeter.Length];
+            arrayList.CopyTo(0, returnBytes, 0, arrayList.Count - delimeter.Length);
+            return returnBytes;
         }
 
         /// <summary>
@@ -994,7 +994,7 @@ namespace PRIRITRO.UODOTNET
         public byte[] GetDelimitedByteArrayRecordID(int[] pFieldNumber, int pDelimeter)
         {
             byte[] delimeter = GetMarkBytes( pDelimeter );
-            byte[] returnString = null;
+            byte[] returnBytes = null;
             ArrayList arrayList = new ArrayList();
             ArrayList strCol = new ArrayList();
             strCol.AddRange(pFieldNumber);
@@ -1007,9 +1007,9 @@ namespace PRIRITRO.UODOTNET
                 arrayList.AddRange(delimeter);
             }
 
-            returnString = new byte[arrayList.Count - delimeter.Length];
-            arrayList.CopyTo(0, returnString, 0, arrayList.Count - delimeter.Length);
-            return returnString;
+            returnBytes = new byte[arrayList.Count - delimeter.Length];
+            arrayList.CopyTo(0, returnBytes, 0, arrayList.Count - delimeter.Length);
+            return returnBytes;
         }
 
         /// <summary>
