@@ -68,7 +68,7 @@ namespace PRIRITRO.UODOTNET
 
         private int m_Timeout = UniObjects.TimeOut;
         private int m_BlockingStrategy = (int)UniObjects.BlockingStrategy.RETURN_ON_LOCKED;
-		private int m_LockStrategy = 0; 
+		private int m_LockStrategy = (int)UniObjects.LockingStrategy.NO_LOCKS;
 		private int m_ReleaseStrategy = (int) UniObjects.ReleaseStrategy.CHANGE_RELEASE | (int) UniObjects.ReleaseStrategy.READ_RELEASE;						
 		private int m_UniReturnCode = 0;
 		private int m_NumOpenFiles = 0;
@@ -1442,7 +1442,7 @@ namespace PRIRITRO.UODOTNET
             this.m_UniNLSLocale = null;
             this.m_UniNLSMap = null;
             this.m_BlockingStrategy = (int)UniObjects.BlockingStrategy.RETURN_ON_LOCKED;
-            this.m_LockStrategy = 0; 
+            this.m_LockStrategy = (int)UniObjects.LockingStrategy.NO_LOCKS;
             this.m_ReleaseStrategy = (int)UniObjects.ReleaseStrategy.CHANGE_RELEASE |
                (int)UniObjects.ReleaseStrategy.READ_RELEASE;
             this.m_UniReturnCode = 0;	
