@@ -97,7 +97,8 @@ namespace PRIRITRO.UODOTNET{
 			{
 				// Retrieve the generated Error message.
                 m_Errstr = uniSub.GetArg(5);
-				
+				m_Xmlstr = null;
+				m_Xsdstr = null;
 				UniXMLException ex = new UniXMLException(m_Errstr);
 				String message = ex.Message + " Source: " + ex.Source + " Method: " + ex.TargetSite;
 				UniRoot.UniLog(UniTraceLevel.UO_ERROR, message);
@@ -259,7 +260,8 @@ namespace PRIRITRO.UODOTNET{
 			{
 				// Retrieve the generated Error message.
                 m_Errstr = uniSub.GetArg(4);
-				
+				m_Xmlstr = null;
+				m_Xsdstr = null;
 				UniXMLException ex = new UniXMLException(m_Errstr);
 				String message = ex.Message + " Source: " + ex.Source + " Method: " + ex.TargetSite;
 				UniRoot.UniLog(UniTraceLevel.UO_ERROR, message);

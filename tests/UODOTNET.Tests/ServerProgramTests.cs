@@ -96,6 +96,9 @@ namespace PRIRITRO.UODOTNET.Tests
 			Assert.Contains("NO.SUCH.FILE", e.Message);
 			Assert.Equal(14002, xml.Errcode);
 			Assert.Null(xml.XMLString);
+			xml.GenerateXML("LIST " + m_Name + " DESC");
+			Assert.Throws<UniXMLException>(() => xml.GenerateXML("LIST NO.SUCH.FILE"));
+			Assert.Throws<UniXMLException>(() => xml.GetDataSet());
 		}
 
 		[Fact]
@@ -119,6 +122,7 @@ namespace PRIRITRO.UODOTNET.Tests
 
 			Assert.Throws<UniXMLException>(() => xml.GenerateXMLUsingXmap("NO.SUCH.XMAP"));
 			Assert.Equal(14002, xml.Errcode);
+			Assert.Null(xml.XMLString);
 		}
 	}
 }
