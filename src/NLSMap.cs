@@ -95,7 +95,6 @@ namespace PRIRITRO.UODOTNET
         {
             lock (this)
             {
-                this.m_ClientName = pName;
                 CheckEntryConditions();
                 try
                 {
@@ -104,7 +103,7 @@ namespace PRIRITRO.UODOTNET
                     UniRPCPMessage message = outPacket.UniRPCPMessage;
 
                     message.WriteInteger(0, 70);
-                    message.WriteByteArray(1, m_Session.UniCodeStringToByteArray(this.m_ClientName));
+                    message.WriteByteArray(1, m_Session.UniCodeStringToByteArray(pName));
 
                     m_Session.UniRPCConnection.Call((byte)m_FileEncryptionType);
 
@@ -112,6 +111,7 @@ namespace PRIRITRO.UODOTNET
 
                     if (m_UniReturnCode == 0)
                     {
+                        this.m_ClientName = pName;
                         m_UniNLSMapStatus = inPacket.UniRPCPMessage.ReadInteger(1);
 
                         ArrayList bytes = new ArrayList();

@@ -106,6 +106,7 @@ namespace PRIRITRO.UODOTNET.Tests
 			Assert.Equal("UTF8", map.ClientMapName);
 			Assert.Equal(6, map.GetUniMarks().Length);
 			Assert.Equal(39136, Assert.Throws<UniNLSMapException>(() => map.SetName("NO.SUCH.MAP")).ErrorCode);
+			Assert.Equal("UTF8", map.ClientMapName);
 			Assert.Equal("UTF8", map.ServerMapName);
 
 			UniNLSLocale locale = m_Session.CreateUniNLSLocale();
