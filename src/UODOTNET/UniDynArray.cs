@@ -327,7 +327,7 @@ namespace PRIRITRO.UODOTNET
 
 			if (aField == 0)
 			{
-				if (aValue == 0 && aSubValue == 0)
+				if ((aValue == 0 && aSubValue == 0) || m_DynArray.Count == 0)
 				{
 					UniDynArray retDyn;
 					if (this.m_Session != null)

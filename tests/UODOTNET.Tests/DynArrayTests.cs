@@ -41,6 +41,7 @@ namespace PRIRITRO.UODOTNET.Tests
 			Assert.Equal(3, array.Length(2, 2));
 			Assert.Equal(0, m_Session.CreateUniDynArray("").Count());
 			Assert.Equal(0, m_Session.CreateUniDynArray("").Dcount());
+			Assert.Equal("", m_Session.CreateUniDynArray("").Extract(0, 1).ToString());
 			UniDynArray gaps = m_Session.CreateUniDynArray("p" + FM + FM + "q" + VM);
 			Assert.Equal(0, gaps.Dcount(2));
 			Assert.Equal(0, gaps.Dcount(7));
