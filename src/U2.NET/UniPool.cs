@@ -525,6 +525,7 @@ namespace PRIRITRO.UODOTNET
 
                 foreach (object it in removed)
                 {
+                    (it as UniSession).Disconnect();
                     m_AvailableConnections.Remove(it as UniSession);
                 }
             }

@@ -44,6 +44,15 @@ namespace PRIRITRO.UODOTNET.Tests
 				domain.Close(2);
 				Thread.Sleep(1500);
 				Assert.Equal(1, domain.Counter(PooledConnections));
+
+				using (ServerFixture dying = new ServerFixture())
+				{
+					Assert.Equal("3", domain.Open(dying.Port, dying.Account));
+					Assert.Equal(2, domain.Counter(PooledConnections));
+					domain.Close(3);
+				}
+				Thread.Sleep(1500);
+				Assert.Equal(1, domain.Counter(PooledConnections));
 			}
 			finally
 			{
