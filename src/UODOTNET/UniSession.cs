@@ -1611,6 +1611,15 @@ namespace PRIRITRO.UODOTNET
                     outPacket.UniRPCPMessage.WriteByteArray(2, pNewVal.ToByteArray());
                     m_Conn.Call();
                     int retVal = inPacket.UniRPCPMessage.ReadInteger(0);
+                    if (retVal != 0)
+                    {
+                        string msg = UniErrorMessage.GetErrorMessage(retVal);
+                        UniSessionException e = new UniSessionException(msg);
+                        string myMsg = e.Message + " Source: " + e.Source + " Method: "
+                            + "void SetValue(int pKey, UniDynArray pNewVal)";
+                        UniLog(UniTraceLevel.UO_ERROR, myMsg);
+                        throw e;
+                    }
                 }
                 catch (UniRPCConnectionException e)
                 {
