@@ -724,56 +724,59 @@ namespace PRIRITRO.UODOTNET
         /// from the server is missing or non zero.</exception>
         public void LockRecord(UniDataSet aDataSet, int aLockFlag)
         {
-            UniRPCPMessage outMsg = null;
-
-            UniLog(UniTraceLevel.UO_INFO, "Enter UniFile::LockRecord(" + " UniDataSet aDataSet, int aLockFlag )");
-
-            CheckEntryConditions(THROW_EXCEPTION, NO_RECORD);
-            m_UniFileLockFlag = RPCTokens.UNI_EXCLUSIVE_UPDATE;
-            if (aLockFlag == RPCTokens.UVT_SHARED_READ)
+            lock (this)
             {
-                m_UniFileLockFlag = RPCTokens.UNI_SHARED_READ;
-            }
-            if (m_UniFileBlockingStrategy == RPCTokens.UVT_WAIT_LOCKED)
-            {
-                // WaitLock = LockFlag + 1
-                m_UniFileLockFlag++;
-            }
-            try
-            {
-                UniRPCPacket inPacket = m_Session.UniRPCConnection.InPacket;
+                UniRPCPMessage outMsg = null;
 
-                UniRPCPacket outPacket = m_Session.UniRPCConnection.OutPacket;
-                outMsg = outPacket.UniRPCPMessage;
-                System.Threading.Monitor.Enter(outMsg);
-                outPacket.UniRPCPMessage.WriteInteger(0, RPCTokens.UNIT_FH_LOCKRECORDS);
-                outPacket.UniRPCPMessage.WriteInteger(1, m_UniFileHandle);
-                outPacket.UniRPCPMessage.WriteInteger(2, m_UniFileLockFlag);
-                outPacket.UniRPCPMessage.WriteByteArray(3, aDataSet.GetDelimitedByteArrayRecordID());
-                outPacket.UniRPCPMessage.WriteByteArray(4, aDataSet.GetDelimitedByteArrayRecord());
-                //make the call be it encrypted or not
-                m_Session.UniRPCConnection.Call((byte)m_FileEncryptionType);
-                //get the return value from the message
-                m_UniFileReturnCode = inPacket.UniRPCPMessage.ReadInteger(0);
-                if (m_UniFileReturnCode != RPCTokens.RPC_RECORD_LOCKED && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
+                UniLog(UniTraceLevel.UO_INFO, "Enter UniFile::LockRecord(" + " UniDataSet aDataSet, int aLockFlag )");
+
+                CheckEntryConditions(THROW_EXCEPTION, NO_RECORD);
+                m_UniFileLockFlag = RPCTokens.UNI_EXCLUSIVE_UPDATE;
+                if (aLockFlag == RPCTokens.UVT_SHARED_READ)
                 {
-                    //the lock failed
-                    String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
-                    UniFileException e = new UniFileException(errMsg);
-                    String fullMessage = e.Message + " Source: " + e.Source + " Method: void LockRecord(" + " UniDataSet aDataSet, int aLockFlag )";
-                    UniLog(UniTraceLevel.UO_ERROR, fullMessage);
-                    throw e;
+                    m_UniFileLockFlag = RPCTokens.UNI_SHARED_READ;
                 }
+                if (m_UniFileBlockingStrategy == RPCTokens.UVT_WAIT_LOCKED)
+                {
+                    // WaitLock = LockFlag + 1
+                    m_UniFileLockFlag++;
+                }
+                try
+                {
+                    UniRPCPacket inPacket = m_Session.UniRPCConnection.InPacket;
+
+                    UniRPCPacket outPacket = m_Session.UniRPCConnection.OutPacket;
+                    outMsg = outPacket.UniRPCPMessage;
+                    System.Threading.Monitor.Enter(outMsg);
+                    outPacket.UniRPCPMessage.WriteInteger(0, RPCTokens.UNIT_FH_LOCKRECORDS);
+                    outPacket.UniRPCPMessage.WriteInteger(1, m_UniFileHandle);
+                    outPacket.UniRPCPMessage.WriteInteger(2, m_UniFileLockFlag);
+                    outPacket.UniRPCPMessage.WriteByteArray(3, aDataSet.GetDelimitedByteArrayRecordID());
+                    outPacket.UniRPCPMessage.WriteByteArray(4, aDataSet.GetDelimitedByteArrayRecord());
+                    //make the call be it encrypted or not
+                    m_Session.UniRPCConnection.Call((byte)m_FileEncryptionType);
+                    //get the return value from the message
+                    m_UniFileReturnCode = inPacket.UniRPCPMessage.ReadInteger(0);
+                    if (m_UniFileReturnCode != RPCTokens.RPC_RECORD_LOCKED && m_UniFileReturnCode != RPCTokens.UNI_PARTIAL_TRANS)
+                    {
+                        //the lock failed
+                        String errMsg = UniErrorMessage.GetErrorMessage(m_UniFileReturnCode);
+                        UniFileException e = new UniFileException(errMsg);
+                        String fullMessage = e.Message + " Source: " + e.Source + " Method: void LockRecord(" + " UniDataSet aDataSet, int aLockFlag )";
+                        UniLog(UniTraceLevel.UO_ERROR, fullMessage);
+                        throw e;
+                    }
+                }
+                catch (UniRPCConnectionException e)
+                {
+                    String fullMessage = e.Message + m_UniFileName;
+                    UniLog(UniTraceLevel.UO_ERROR, fullMessage);
+                    m_Session.IsRPCError = true;
+                    throw new UniFileException(fullMessage);
+                }
+                finally { System.Threading.Monitor.Exit(outMsg); }
+                UniLog(UniTraceLevel.UO_INFO, "Exit UniFile::LockRecord(" + " UniDataSet aDataSet, int aLockFlag )");
             }
-            catch (UniRPCConnectionException e)
-            {
-                String fullMessage = e.Message + m_UniFileName;
-                UniLog(UniTraceLevel.UO_ERROR, fullMessage);
-                m_Session.IsRPCError = true;
-                throw new UniFileException(fullMessage);
-            }
-            finally { System.Threading.Monitor.Exit(outMsg); }
-            UniLog(UniTraceLevel.UO_INFO, "Exit UniFile::LockRecord(" + " UniDataSet aDataSet, int aLockFlag )");
         }
 
 
